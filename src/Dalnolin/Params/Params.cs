@@ -1,0 +1,12 @@
+namespace Dalnolin.Params
+{
+    /// <summary>
+    /// Shared endpoint settings; each caller makes its own instance.
+    /// </summary>
+    public class Params
+    {
+        public string ApiUrl = "https://api.gameserver.example";
+        public string CurrentVersion = "1.0.0-b.20";
+    }
+
+}

@@ -1,0 +1,8 @@
+namespace Dalnolin.Utils {
+    /// <summary>
+    /// Static, so the id survives scene changes; null until assigned.
+    /// </summary>
+    public class CharacterIDHolder {
+        public static string id;
+    }
+}

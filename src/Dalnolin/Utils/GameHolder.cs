@@ -1,0 +1,12 @@
+using Dalnolin.Data;
+
+namespace Dalnolin.Utils
+{
+	/// <summary>
+	/// Shares the current Game across scenes; null until something assigns it.
+	/// </summary>
+	public class GameHolder
+	{
+		public static Game game;
+	}
+}

@@ -1,0 +1,24 @@
+using Dalnolin.Http;
+using Dalnolin.Params;
+using Dalnolin.Player;
+using Dalnolin.Player.Models;
+using Dalnolin.UI.Popup;
+using Dalnolin.Utils;
+using LanguageDetector;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+/// <summary>
+/// Class selection screen; the shown part only leaves to the main menu.
+/// </summary>
+public class SelectClass : MonoBehaviour
+{
+    public void GoBack()
+    {
+        SceneManager.LoadScene("MainMenu");
+    }
+}

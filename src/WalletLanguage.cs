@@ -1,0 +1,33 @@
+using UnityEngine;
+using UnityEngine.UI;
+using LanguageDetector;
+using SimpleJSON;
+
+public class WalletLanguage : MonoBehaviour
+{
+    
+	private LanguageDetector.I18n i18n;
+    
+	public Text PublicAddressTitle = null;
+	public Text ShowSeedButtonText = null;
+	public Text TextShowSeedPopup = null;
+	public Text PasswordTitle = null;
+	public Text DecryptSeedTitle = null;
+	public Text Seed = null;
+	// Use this for initialization
+	void Start()
+	{
+		// Text fields left unassigned in the Inspector stay null and throw here.
+		i18n = LanguageDetector.I18n.Instance;
+        
+		PublicAddressTitle.text = i18n.__("PublicAddress");
+		ShowSeedButtonText.text = i18n.__("ShowSeed");
+		// Button and popup share one key, so they always show the same phrase.
+		TextShowSeedPopup.text = i18n.__("ShowSeed");
+		PasswordTitle.text = i18n.__("Password");
+		DecryptSeedTitle.text = i18n.__("DecryptSeed");
+		Seed.text = i18n.__("Seed");
+	}
+    
+    
+}
