@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices.WindowsRuntime;
 using Dalnolin.Data;
 using Dalnolin.Http;
 using Dalnolin.Params;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Runtime.InteropServices.WindowsRuntime;
 using Dalnolin.Data;
 using Dalnolin.Http;
 using Dalnolin.Params;

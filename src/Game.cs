@@ -241,7 +241,7 @@ public class Game : MonoBehaviour
     {
         // Counts down locally between polls. ParseGameResponse and SetGameData correct it from the
         // server's remainingTime.
-        timeLeft -= Time.deltaTime;
+        timeLeft -= UnityEngine.Time.deltaTime;
         Countdown.text = "" + Mathf.Round(timeLeft);
         if (timeLeft > 10)
         {
@@ -726,7 +726,7 @@ public class Game : MonoBehaviour
         while (true)
         {
             yield return new WaitForSeconds(waitForZoomTime);
-            playerObject.transform.localScale = Vector3.Lerp(playerObject.transform.localScale, targetScale, Time.deltaTime * 32);
+            playerObject.transform.localScale = Vector3.Lerp(playerObject.transform.localScale, targetScale, UnityEngine.Time.deltaTime * 32);
 
             if (playerObject.transform.localScale == targetScale)
             {
@@ -773,7 +773,7 @@ public class Game : MonoBehaviour
         while (true)
         {
             yield return new WaitForSeconds(waitForZoomTime);
-            playerObject.transform.localScale = Vector3.Lerp(playerObject.transform.localScale, originalScale, Time.deltaTime * 32);
+            playerObject.transform.localScale = Vector3.Lerp(playerObject.transform.localScale, originalScale, UnityEngine.Time.deltaTime * 32);
 
             if (playerObject.transform.localScale == originalScale)
             {

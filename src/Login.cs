@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
-using LanguageDetector;
+using Mgl;
 using Dalnolin.Params;
 using Dalnolin.Http;
 using Newtonsoft.Json.Linq;

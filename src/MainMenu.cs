@@ -575,17 +575,17 @@ public class MainMenu : MonoBehaviour
         // Time.time starts past the initial 0 threshold, so the attack animation and first
         // notification both fire on the first frame and then every animator_period (8 s) and
         // notification_period (10 s).
-        if (Time.time > animator_nextActionTime)
+        if (UnityEngine.Time.time > animator_nextActionTime)
         {
             Animator animationController = HeroAnimator.GetComponent<Animator>();
-            animator_nextActionTime = Time.time + animator_period;
+            animator_nextActionTime = UnityEngine.Time.time + animator_period;
 
             animationController.Play("Attack");
         }
 
-        if (Time.time > notification_nextActionTime)
+        if (UnityEngine.Time.time > notification_nextActionTime)
         {
-            notification_nextActionTime = Time.time + notification_period;
+            notification_nextActionTime = UnityEngine.Time.time + notification_period;
             this.PrintNotifications();
         }
 

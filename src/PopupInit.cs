@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using LanguageDetector;
+using Mgl;
 
 
  public class PopupInit : MonoBehaviour {

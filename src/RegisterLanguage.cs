@@ -1,14 +1,13 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using LanguageDetector;
-using SimpleJSON;
+using Mgl;
 
 
 public class RegisterLanguage : MonoBehaviour
 {
 
-    private LanguageDetector.I18n i18n;
+    private Mgl.I18n i18n;
     
     public Text email = null;
     public Text username = null;
@@ -19,7 +18,7 @@ public class RegisterLanguage : MonoBehaviour
 
     void Start()
 	{
-		i18n = LanguageDetector.I18n.Instance;
+		i18n = Mgl.I18n.Instance;
 
 		email.text = i18n.__("Email");
 		username.text = i18n.__("Username");

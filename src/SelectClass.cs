@@ -1,10 +1,7 @@
 using Dalnolin.Http;
 using Dalnolin.Params;
-using Dalnolin.Player;
-using Dalnolin.Player.Models;
-using Dalnolin.UI.Popup;
 using Dalnolin.Utils;
-using LanguageDetector;
+using Mgl;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;

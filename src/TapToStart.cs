@@ -3,7 +3,7 @@ using Dalnolin.Http;
 using Dalnolin.Params;
 using Dalnolin.Utils;
 using Newtonsoft.Json.Linq;
-using LanguageDetector;
+using Mgl;
 using UnityEngine.SceneManagement;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,12 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
-using LanguageDetector;
-using SimpleJSON;
+using Mgl;
 
 public class WalletLanguage : MonoBehaviour
 {
     
-	private LanguageDetector.I18n i18n;
+	private Mgl.I18n i18n;
     
 	public Text PublicAddressTitle = null;
 	public Text ShowSeedButtonText = null;
@@ -18,7 +17,7 @@ public class WalletLanguage : MonoBehaviour
 	void Start()
 	{
 		// Text fields left unassigned in the Inspector stay null and throw here.
-		i18n = LanguageDetector.I18n.Instance;
+		i18n = Mgl.I18n.Instance;
         
 		PublicAddressTitle.text = i18n.__("PublicAddress");
 		ShowSeedButtonText.text = i18n.__("ShowSeed");

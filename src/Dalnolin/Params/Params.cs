@@ -5,7 +5,7 @@ namespace Dalnolin.Params
     /// </summary>
     public class Params
     {
-        public string ApiUrl = "https://api.gameserver.example";
+        public string ApiUrl = System.Environment.GetEnvironmentVariable("DALNOLIN_API_URL") ?? "https://api.gameserver.example";
         public string CurrentVersion = "1.0.0-b.20";
     }
 

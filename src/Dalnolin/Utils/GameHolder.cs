@@ -7,6 +7,6 @@ namespace Dalnolin.Utils
 	/// </summary>
 	public class GameHolder
 	{
-		public static Game game;
+		public static Data.Game game;
 	}
 }

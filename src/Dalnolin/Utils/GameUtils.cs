@@ -10,13 +10,13 @@ namespace Dalnolin.Utils
         /// Every (int), (long) and (bool) cast throws when its field is missing or null; (string)
         /// casts give null instead. Only fields checked with IsNull may hold JSON null.
         /// </summary>
-        public static Game Parse(string data)
+        public static Data.Game Parse(string data)
         {
             JObject source = JObject.Parse(data);
 
             // A non-null result must carry both winnerBounty and loserBounty, each with exp, gold
             // and arkers.
-            return new Game(
+            return new Data.Game(
                 (string)source["id"],
                 GetPlayerFromJson(source["playerOne"]),
                 GetPlayerFromJson(source["playerTwo"]),
