@@ -236,6 +236,10 @@ namespace EngineHost
         private static void DestroyTree(GameObject go)
         {
             if (go.destroyed) return;
+            if (go.activeInHierarchy)
+            {
+                foreach (var behaviour in go.components.OfType<MonoBehaviour>().Where(b => b.awoken).ToList()) Call(behaviour, "OnDisable");
+            }
             go.transform.parent?.children.Remove(go.transform);
             foreach (Transform child in go.transform.children.ToList()) DestroyTree(child.gameObject);
             go.destroyed = true;
