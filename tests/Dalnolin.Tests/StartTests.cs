@@ -1,0 +1,28 @@
+using Xunit;
+
+namespace Dalnolin.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void StartScreenLoadsTheCatalogueAndATapOpensLogin()
+        {
+            using var play = new Play();
+            play.Open("TapToStart");
+            Assert.Equal("TAP TO START", play.Text("taptostart").ToUpper());
+            Assert.NotEqual("", UnityEngine.PlayerPrefs.GetString("Classes"));
+            play.Do("tap GotoLogin").Do("wait 0.1");
+            Assert.Equal("Login", play.Scene);
+            Assert.True(play.Said("sound MusicMenu: playing"));
+        }
+
+        [Fact]
+        public void AStoredSessionGoesToTheMainMenu()
+        {
+            using var play = new Play();
+            play.SignIn(play.Account("starter"));
+            play.Open("TapToStart");
+            Assert.Equal("SelectClass", play.Scene);
+        }
+    }
+}
