@@ -8,8 +8,10 @@ namespace Dalnolin.Tests
         public void StartScreenLoadsTheCatalogueAndATapOpensLogin()
         {
             using var play = new Play();
-            play.Open("TapToStart");
-            Assert.Equal("TAP TO START", play.Text("taptostart").ToUpper());
+            DalnolinPlayer.Host.Open("TapToStart");
+            play.Do("tap GotoLogin");
+            Assert.Equal("TapToStart", play.Scene);
+            Assert.Equal("TAP TO START", play.Text("taptostart"));
             Assert.NotEqual("", UnityEngine.PlayerPrefs.GetString("Classes"));
             play.Do("tap GotoLogin").Do("wait 0.1");
             Assert.Equal("Login", play.Scene);
