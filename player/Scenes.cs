@@ -38,6 +38,13 @@ namespace DalnolinPlayer
             ["PlayMenu"] = new Type[0],
         };
 
+        /// <summary>Wired objects that a scene holds hidden at load, as its layout has them: the
+        /// panels that the scripts toggle open.</summary>
+        public static readonly Dictionary<string, string[]> Hidden = new Dictionary<string, string[]>
+        {
+            ["MainMenu"] = new[] { "Notifications", "HeroStats", "PlayMenu", "Opacity" },
+        };
+
         public static void Build(string name)
         {
             if (!Scripts.TryGetValue(name, out Type[] scripts))
@@ -58,6 +65,10 @@ namespace DalnolinPlayer
                 made.Add((MonoBehaviour)go.AddComponent(script));
             }
             foreach (var behaviour in made) Wire(behaviour, made);
+            foreach (string hidden in Hidden.GetValueOrDefault(name, new string[0]))
+            {
+                Engine.Live.FirstOrDefault(g => g.name == hidden)?.SetActive(false);
+            }
             Engine.EndLoad();
         }
 
