@@ -190,6 +190,13 @@ namespace DalnolinPlayer
             string[] words = rest.Split(' ', 2);
             GameObject go = Resolve(words[0]);
             InputField field = go?.GetComponents<InputField>().FirstOrDefault();
+            // An input field shows what is typed in its Text child, which a script may read by name
+            // (Clans: NameInput_Text, SearchInput_Text); the scene holds that child from the start.
+            if (field == null && words[0].EndsWith("Input_Text"))
+            {
+                GameObject.Find(words[0]).GetComponent<Text>().text = words.Length > 1 ? words[1] : "";
+                return null;
+            }
             if (field == null) return "no input field at '" + words[0] + "'";
             field.Select();
             field.text = words.Length > 1 ? words[1] : "";

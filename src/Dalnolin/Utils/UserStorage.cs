@@ -394,10 +394,9 @@ namespace Dalnolin.Utils
 
             int i = 0;
 
-            // The result keeps the length of the stored array, but entries whose "character" is
-            // null are skipped without moving the index. With 5 entries where 2 lack a character,
-            // slots 0 to 2 are filled and slots 3 and 4 stay null, so callers must expect null
-            // entries at the end.
+            // Entries whose "character" is null (users with no hero yet) are skipped without
+            // moving the index, and the result is cut to the filled slots, so it holds only the
+            // users with a hero, in the stored order.
             foreach (JContainer user in users)
             {
                 // The cast to JObject requires every ranking entry to be a JSON object, and the
@@ -436,7 +435,7 @@ namespace Dalnolin.Utils
                 i++;
             }
 
-            return userArray;
+            return userArray.Take(i).ToArray();
         }
 
 
