@@ -58,6 +58,8 @@ namespace DalnolinPlayer
                 made.Add((MonoBehaviour)go.AddComponent(script));
             }
             foreach (var behaviour in made) Wire(behaviour, made);
+            // The Register scene holds the terms tick unticked until the user clicks the checkbox.
+            foreach (var register in made.OfType<Register>()) register.ActiveCheckbox.transform.GetChild(0).gameObject.SetActive(false);
             Engine.EndLoad();
         }
 
