@@ -69,6 +69,8 @@ namespace DalnolinPlayer
             {
                 Engine.Live.FirstOrDefault(g => g.name == hidden)?.SetActive(false);
             }
+            // The Register scene holds the terms tick unticked until the user clicks the checkbox.
+            foreach (var register in made.OfType<Register>()) register.ActiveCheckbox.transform.GetChild(0).gameObject.SetActive(false);
             Engine.EndLoad();
         }
 
