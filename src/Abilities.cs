@@ -105,9 +105,8 @@ public class Abilities : MonoBehaviour
     private int CountInOtherCharacters(Ability ability) {
         int amount = 0;
         foreach(Character c in user.characters) {
-            // The current hero is found by user.characterId, not by the character shown on screen.
-            // Copies on every other hero count as taken.
-            if (user.characterId != c.id) {
+            // Copies on every hero other than the one shown count as taken.
+            if (character.id != c.id) {
                 foreach(Ability a in c.abilities) {
                     if(a.id == ability.id) {
                         amount++;

@@ -120,10 +120,9 @@ public class Arks : MonoBehaviour
 
     public void OpenAll()
     {
-        // Walks a fixed six children, indexes 0 to 5. If the chest produced fewer than six cards,
-        // GetChild throws. Only cards whose Blur is still active get flipped, so cards already
-        // revealed are not counted twice.
-        for (int i = 0; i <= 5; i++)
+        // Walks every card the chest produced. Only cards whose Blur is still active get flipped,
+        // so cards already revealed are not counted twice.
+        for (int i = 0; i < arksGrid.transform.childCount; i++)
         {
             var element = arksGrid.transform.GetChild(i).gameObject;
 
@@ -254,11 +253,12 @@ public class Arks : MonoBehaviour
             UpdateData();
             var jsonArks = JObject.Parse(dalnolinHttp.response.Body);
             ArkContent content = GameUtils.GetArkContentFromJson(jsonArks);
-            // The total includes items as well as abilities, but only abilities get cards. If any
-            // items exist, openedItems never reaches the total.
-            totalItemsInArk = content.abilities.Length + content.items.Length;
-            // Reset per chest so the count from a previous reveal does not carry over.
+            // Only abilities get cards, so only they are counted towards disabling Open All.
+            totalItemsInArk = content.abilities.Length;
+            // Reset per chest so the count and the disabled Open All from a previous reveal do not
+            // carry over.
             openedItems = 0;
+            OpenAllButton.GetComponent<Button>().interactable = true;
             OpenPanel(content, type);
         }
         else

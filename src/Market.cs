@@ -460,7 +460,7 @@ public class Market : MonoBehaviour
             panelItemContent.Find("Button_Buy_Item").gameObject.SetActive(true);
             panelItemContent.Find("Button_Buy_Item").Find("Text").GetComponent<Text>().text = i18n.__("Buy").ToUpper();
         } else {
-            PanelItem.SetActive(false);
+            PanelItems.SetActive(false);
             PanelItemsPocket.SetActive(true);
             PanelAbilityCard.SetActive(false);
             ButtonAbility.SetActive(false);
@@ -552,7 +552,7 @@ public class Market : MonoBehaviour
     }
 
     public void ShowAbilityDetails(Ability ability, Order order, bool canSell) {
-        PanelItem.SetActive(false);
+        PanelItems.SetActive(false);
         PanelItemsPocket.SetActive(false);
         PanelAbilityCard.SetActive(true);
         ButtonAbility.SetActive(true);

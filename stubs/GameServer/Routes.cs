@@ -193,12 +193,18 @@ public static class Routes
             var ark = cat.Ark(P(c, "id"));
             if (ark == null || !u.Arks.Remove(ark.Id)) return Msg(404, "Ark not found");
             // "1" draws of rarity 1, "2" draws of rarity 2 or better (rarer ones less often).
+            // An "OBJECTS" ark draws its "2" ones among the items instead.
+            int Weight(int rarity) => rarity switch { 2 => 12, 3 => 4, _ => 1 };
             var normal = cat.Abilities.Where(a => a.Rarity == 1).ToList();
-            var rare = cat.Abilities.Where(a => a.Rarity >= 2).SelectMany(a => Enumerable.Repeat(a, a.Rarity switch { 2 => 12, 3 => 4, _ => 1 })).ToList();
+            var rare = cat.Abilities.Where(a => a.Rarity >= 2).SelectMany(a => Enumerable.Repeat(a, Weight(a.Rarity))).ToList();
+            var rareItems = cat.Items.Where(i => i.Rarity >= 2).SelectMany(i => Enumerable.Repeat(i, Weight(i.Rarity))).ToList();
+            bool objects = ark.Type == "OBJECTS";
             var drawn = Enumerable.Range(0, ark.Content.GetValueOrDefault("1")).Select(_ => normal[st.Rng.Next(normal.Count)])
-                .Concat(Enumerable.Range(0, ark.Content.GetValueOrDefault("2")).Select(_ => rare[st.Rng.Next(rare.Count)])).ToList();
+                .Concat(Enumerable.Range(0, objects ? 0 : ark.Content.GetValueOrDefault("2")).Select(_ => rare[st.Rng.Next(rare.Count)])).ToList();
+            var drawnItems = Enumerable.Range(0, objects ? ark.Content.GetValueOrDefault("2") : 0).Select(_ => rareItems[st.Rng.Next(rareItems.Count)]).ToList();
             u.Abilities.AddRange(drawn.Select(a => a.Id));
-            return Json(200, new JsonObject { ["abilities"] = Shapes.Array(drawn, Shapes.Ability), ["items"] = new JsonArray() });
+            u.Items.AddRange(drawnItems.Select(i => i.Id));
+            return Json(200, new JsonObject { ["abilities"] = Shapes.Array(drawn, Shapes.Ability), ["items"] = Shapes.Array(drawnItems, Shapes.Item) });
         });
 
         IResult SellBack(User u, string id, bool ability)
