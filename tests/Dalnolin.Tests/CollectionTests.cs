@@ -1,0 +1,151 @@
+using System;
+using System.Linq;
+using DalnolinPlayer;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Dalnolin.Tests
+{
+    public class CollectionTests
+    {
+        const string Item = "PanelItemDetail/Panel_Content/";
+
+        static string[] Ids(JToken list) => list.Select(x => (string)x["id"]).ToArray();
+
+        [Fact]
+        public void ItemsEquipsAWeaponAndSellsAStone()
+        {
+            using var play = new Play();
+            string token = Collector.Start(play, "equipper", "it-iron-sword", "it-life-stone");
+            play.Do("tap GoToItems").Do("click grid/1");
+            Assert.Equal("IRON SWORD", play.Text(Item + "Item_Name"));
+            play.Do("click " + Item + "Button_Equip_Item");
+            Assert.Equal(new[] { "it-iron-sword" }, Ids(Collector.User(play, token)["characters"][0]["items"]));
+            play.Do("click " + Item + "Button_Sell_Item");
+            Assert.Contains("Equipped objects cannot be sold.", Collector.Popup(play));
+
+            play.Do("tap GetPockets");
+            Assert.Equal("+2 LIFE", play.Text("PanelPocketDetail/Panel_Content/Passive/Health/Text"));
+            play.Do("click PanelPocketDetail/Panel_Content/Button_Sell_Item");
+            Assert.Equal("Sell \"Life stone\" for 70 gold.", play.Text("Confirm_Box/Container/Description"));
+            play.Do("click Confirm_Box/Container/Button_Confirm");
+            Assert.Contains("You received 70 gold", Collector.Popup(play));
+            Assert.Equal(320, (int)Collector.User(play, token)["gold"]);
+            play.Do("tap GoBack").Do("wait 0.1");
+            Assert.Equal("MainMenu", play.Scene);
+        }
+
+        [Fact]
+        public void ItemsFilterByClassAndRefuseAnotherClassesWeapon()
+        {
+            using var play = new Play();
+            Collector.Start(play, "filterer", "it-oak-staff");
+            play.Do("tap GoToItems");
+            Assert.Equal("Only for Izarian", play.Text("CheckboxActive/CheckboxActive 1"));
+            Assert.Single(Commands.Resolve("grid").transform.Cast<Transform>(), c => c.name == "PanelItem(Clone)");
+            play.Do("click CheckboxActive").Do("click grid/1");
+            Assert.Equal("OAK STAFF", play.Text(Item + "Item_Name"));
+            play.Do("click " + Item + "Button_Equip_Item");
+            Assert.Contains("This item is not for your hero's class.", Collector.Popup(play));
+        }
+
+        [Fact]
+        public void AbilitiesBuildAnEightAbilityLoadoutWithinItsCost()
+        {
+            using var play = new Play();
+            string token = Collector.Start(play, "builder", "ab-gust");
+            play.Do("tap GoToAbilities");
+            Assert.Equal("Cost: 104/120", play.Text("totalCostText"));
+            play.Do("click grid/0").Do("click abilityEquipButton").Do("tap GoBack");
+            Assert.Contains("must have 8 abilities", Collector.Popup(play));
+            play.Do("click grid/9").Do("click abilityEquipButton");
+            Assert.Equal("Cost: 114/120", play.Text("totalCostText"));
+            Assert.Contains("ab-cleave", Ids(Collector.User(play, token)["characters"][0]["abilities"]));
+
+            play.Do("click grid/8").Do("click abilityEquipButton");
+            Assert.Contains("already has 8 abilities", Collector.Popup(play));
+            play.Do("click grid/1").Do("click abilityEquipButton").Do("click grid/8").Do("click abilityEquipButton");
+            Assert.Contains("total cost over the limit", Collector.Popup(play));
+            play.Do("click grid/10").Do("click abilityEquipButton");
+            Assert.Equal("Cost: 116/120", play.Text("totalCostText"));
+            play.Do("tap GoBack").Do("wait 0.1");
+            Assert.Equal("MainMenu", play.Scene);
+        }
+
+        [Fact]
+        public void AbilitiesCheckClassAndLevelAndSellAFreeCopy()
+        {
+            using var play = new Play();
+            string token = Collector.Start(play, "checker", "ab-gust", "ab-rend", "ab-thorn-lash");
+            play.Do("tap GoToAbilities").Do("click grid/0");
+            Assert.Throws<InvalidOperationException>(() => play.Do("click abilitySellButton"));
+            play.Do("click grid/0").Do("click abilityEquipButton");
+            play.Do("click CheckboxActive").Do("click grid/12").Do("click abilityEquipButton");
+            Assert.Contains("not for your hero's class", Collector.Popup(play));
+            play.Do("click grid/11").Do("click abilityEquipButton");
+            Assert.Contains("level is too low", Collector.Popup(play));
+            play.Do("click grid/10").Do("click abilitySellButton").Do("click Confirm_Box/Container/Button_Confirm");
+            Assert.Contains("You received 30 gold", Collector.Popup(play));
+            Assert.Equal(500 - 60 - 80 - 90 + 30, (int)Collector.User(play, token)["gold"]);
+        }
+
+        [Fact]
+        public void AHeroTileSwitchesTheHeroAndCountsOnlyTheOthersCopies()
+        {
+            using var play = new Play();
+            // Bought before the heroes: the second hero takes the second copies of Gust and Ward.
+            string token = play.Account("switcher");
+            foreach (string id in new[] { "gust", "gust", "ward", "ward", "jolt", "sand-fang" })
+                play.Api("POST", "/shop/abilities/ab-" + id + "/buy", new { }, token);
+            Collector.Hero(play, token, "First");
+            Collector.Hero(play, token, "Second");
+            play.SignIn(token);
+            play.Open("TapToStart").Do("tap GotoLogin").Do("tap GoToAbilities").Do("click Grid/1");
+            Assert.Equal("SECOND / IZARIAN", play.Text("Equipped_Abilities/Border/Hero Name"));
+            // Cleave is the second hero's only copy: taken off, it can go back on.
+            play.Do("click grid/9").Do("click abilityEquipButton").Do("click grid/8").Do("click abilityEquipButton");
+            play.Do("click grid/9").Do("click abilityEquipButton");
+            Assert.False(play.Said("already equipped on your other heroes"));
+            Assert.Equal("Cost: 104/120", play.Text("totalCostText"));
+            play.Do("click Grid/2").Do("wait 0.1");
+            Assert.Equal("SelectClass", play.Scene);
+        }
+
+        [Fact]
+        public void OpeningAnArkTurnsItsSixCards()
+        {
+            using var play = new Play();
+            Collector.Start(play, "opener", "ark-dalnolin");
+            play.Do("tap GoToArks").Do("click grid/0");
+            Assert.Equal("Contains <b>6 abilities</b>.\r\nAt least <b>1 is rare or better</b>.", play.Text("Description"));
+            play.Do("click grid/0/Open").Wait(2);
+            Assert.Equal(6, Commands.Resolve("arksGrid").transform.childCount);
+            play.Do("click arksGrid/0/Blur").Wait(1).Do("tap OpenAll").Wait(1);
+            Assert.All(Commands.Resolve("arksGrid").transform.Cast<Transform>(), c => Assert.False(c.Find("Blur").gameObject.activeSelf));
+            Assert.False(Commands.Resolve("OpenAllButton").GetComponent<Button>().interactable);
+            play.Do("tap OpenShop").Do("wait 0.1");
+            Assert.Equal("ARKS", Shop.lastType);
+            Assert.Equal("Shop", play.Scene);
+        }
+
+        [Fact]
+        public void AnArkWithItemsEndsOpenAllOnItsFourCardsAndTheNextArkOpensAgain()
+        {
+            using var play = new Play();
+            string token = Collector.Start(play, "explorer", "ark-explorer", "ark-great");
+            play.Do("tap GoToArks").Do("click grid/0/Open").Wait(2);
+            Assert.Equal(2, Collector.User(play, token)["items"].Count() - 1);
+            play.Do("click arksGrid/0/Blur").Do("click arksGrid/1/Blur").Do("tap OpenAll").Wait(1);
+            Assert.Equal(4, Commands.Resolve("arksGrid").transform.childCount);
+            Assert.False(Commands.Resolve("OpenAllButton").GetComponent<Button>().interactable);
+
+            play.Do("click grid/0/Open").Wait(2);
+            Assert.True(Commands.Resolve("OpenAllButton").GetComponent<Button>().interactable);
+            play.Do("tap OpenAll").Wait(1);
+            Assert.Equal(6, Commands.Resolve("arksGrid").transform.childCount);
+            Assert.False(Commands.Resolve("OpenAllButton").GetComponent<Button>().interactable);
+        }
+    }
+}
