@@ -511,10 +511,6 @@ public class Game : MonoBehaviour
             ability.damage += ability.effect.damage;
             ability.skill += ability.effect.skill;
 
-            // The enemy's own skill effect is added here a second time, on top of the addition in
-            // the block above.
-            enemyAbility.skill += enemyAbility.effect.skill;
-
             if (player.critic)
             {
                 Debug.Log("Player has made a critic");
