@@ -964,7 +964,7 @@ public class Game : MonoBehaviour
             }
             // lastPlayedAbility is set once three abilities are used. Otherwise the last card is
             // taken as the one ability id not in usedAbilities.
-            ShowBattleAnimation(lastPlayedAbility == null ? newAbilities.Except(usedAbilities).First() : lastPlayedAbility.id, result.active, energyUsed, enemyAbilityIdPlayed, result.enemyActive, enemyEnergyUsed, game.playerIdTurn);
+            ShowBattleAnimation(lastPlayedAbility == null ? newAbilities.Except(usedAbilities).First() : lastPlayedAbility.id, result.active, energyUsed, enemyAbilityIdPlayed, result.enemyActive, enemyEnergyUsed, game.playerIdTurn == player.userId ? enemyPlayer.userId : player.userId);
         }
 
     }

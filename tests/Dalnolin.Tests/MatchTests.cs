@@ -57,6 +57,8 @@ namespace Dalnolin.Tests
         }
 
         static bool Commands(string path) => DalnolinPlayer.Commands.Resolve(path) != null;
+
+        public static bool Shown(string path) => DalnolinPlayer.Commands.Resolve(path)?.activeInHierarchy == true;
     }
 
     public class MatchTests
