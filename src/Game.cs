@@ -468,6 +468,11 @@ public class Game : MonoBehaviour
         Ability enemyAbility = GetAbilityFromPlayer(enemyAbilityId, enemyPlayer);
 
         SetVersusData(ability, active, energy, enemyAbility, enemyActive, enemyEnergy);
+        // This clash's critics are in the new state, already in GameHolder.game; player and
+        // enemyPlayer still hold the previous one until SetGameData runs after the animation.
+        Dalnolin.Data.Game clash = GameHolder.game;
+        bool playerCritic = (clash.playerOne.userId == player.userId ? clash.playerOne : clash.playerTwo).critic;
+        bool enemyCritic = (clash.playerOne.userId == player.userId ? clash.playerTwo : clash.playerOne).critic;
         int playerAppliedLife = 0;
         int playerAppliedDamage = 0;
         int playerAppliedEnergy = 0;
@@ -487,7 +492,7 @@ public class Game : MonoBehaviour
             enemyAbility.damage += enemyAbility.effect.damage;
             enemyAbility.skill += enemyAbility.effect.skill;
 
-            if (enemyPlayer.critic)
+            if (enemyCritic)
             {
                 Debug.Log("Enemy player has made a critic");
                 // A critic adds half of the attacker's damage, rounded down. Example: damage 7
@@ -511,7 +516,7 @@ public class Game : MonoBehaviour
             ability.damage += ability.effect.damage;
             ability.skill += ability.effect.skill;
 
-            if (player.critic)
+            if (playerCritic)
             {
                 Debug.Log("Player has made a critic");
                 enemyAppliedDamage += (int)Math.Floor(ability.damage * 0.5);

@@ -20,7 +20,6 @@ namespace Dalnolin.Tests
                 Fight.Until(play, () => play.Text("Turn") == "YOUR TURN" && !Fight.Shown("Blur") || play.Text("Lose_Text") != null);
                 Fight.PickCard(play);
                 play.Do("slide EnergySlider 0.25").Do("click Button_DoTurn");
-                Assert.Contains(Fight.Me.abilities[0].id, Fight.Me.usedAbilities.Concat(Fight.Me.abilities.Select(a => a.id)));
             }
             Fight.Until(play, () => play.Text("Lose_Text") != null);
             Assert.Contains(play.Text("Lose_Text"), new[] { "VICTORY", "DEFEAT", "DRAW" });
@@ -130,8 +129,8 @@ namespace Dalnolin.Tests
             Assert.True(play.Said("Welcome to the tutorial!"));
             Fight.Dismiss(play);
             Fight.PickCard(play);
-            Assert.True(play.Said("This is the ability's damage"));
             Fight.Dismiss(play);
+            Assert.True(play.Said("This is the ability's damage") && play.Said("Choose how much energy to spend"));
             play.Do("click Button_DoTurn");
             Assert.Equal("Spend at least 10 energy on your attack.", play.Text("PopupConfirm(Clone)/Panel_Content/Text_Popup"));
             Fight.Dismiss(play);
@@ -141,8 +140,24 @@ namespace Dalnolin.Tests
             play.Do("slide EnergySlider 0.3").Do("click Button_DoTurn");
             Fight.Until(play, () => play.Said("The ability your enemy just used is highlighted.") && !Fight.Shown("Blur"));
             Fight.Dismiss(play);
+            play.Changes.Clear();
             Fight.PickCard(play);
-            Assert.Equal("Switch on your stone before you attack.", play.Text("PopupConfirm(Clone)/Panel_Content/Text_Popup") ?? "");
+            Fight.Dismiss(play);
+            Assert.True(play.Said("Switch on your stone before you attack."));
+            play.Do("slide EnergySlider 0.3").Do("click Button_DoTurn");
+            Assert.Equal("Switch on your stone before you attack.", play.Text("PopupConfirm(Clone)/Panel_Content/Text_Popup"));
+            Fight.Dismiss(play);
+            play.Do("click Use Stone").Do("click Button_DoTurn");
+            for (int round = 3; round <= 4; round++)
+            {
+                Fight.Until(play, () => play.Text("Turn") == "YOUR TURN" && !Fight.Shown("Blur"));
+                Fight.Dismiss(play);
+                Fight.PickCard(play);
+                play.Do("click Use Stone").Do("slide EnergySlider 0.5").Do("click Button_DoTurn");
+            }
+            Fight.Until(play, () => play.Text("Lose_Text") != null);
+            Assert.True(play.Said("Keep playing until you win!"));
+            Assert.False(DalnolinPlayer.Commands.Resolve("Button_Play_Again").GetComponent<UnityEngine.UI.Button>().interactable);
         }
     }
 }
