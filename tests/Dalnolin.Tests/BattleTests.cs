@@ -112,6 +112,18 @@ namespace Dalnolin.Tests
             Assert.Equal("0", play.Text("Gold_Text"));
         }
 
+        [Fact]
+        public void ATurnWhoseTimeRunsOutEndsTheMatch()
+        {
+            using var play = new Play("--TurnSeconds", "2");
+            string annie = Fight.User(play, "annie");
+            Fight.Enter(play, annie);
+            play.Do("tap PlayTraining").Wait(5);
+            Fight.Until(play, () => play.Text("Lose_Text") != null);
+            Assert.Equal("DEFEAT", play.Text("Lose_Text"));
+            Assert.True((bool)play.Api("GET", "/games/history", null, annie).body[0]["wasAbandoned"]);
+        }
+
         /// <summary>
         /// A first hero's tutorial against Karma: the explanations, and the turn checks (at least 10
         /// energy; at most 70 on the first card; the stone switched on for the second).

@@ -26,7 +26,8 @@ namespace Dalnolin.Tests
         /// <summary>What the engine reported: scenes, texts, popups, sounds, log lines.</summary>
         public readonly List<string> Changes = new List<string>();
 
-        public Play()
+        /// <param name="serverArgs">Options for the server stand-in, such as --TurnSeconds 2.</param>
+        public Play(params string[] serverArgs)
         {
             PlayerPrefs.DeleteAll();
             Dalnolin.Utils.SettingsStorage.Music = true;
@@ -42,7 +43,7 @@ namespace Dalnolin.Tests
             Market.selectedOrder = null;
             Market.showEquiped = false;
             Market.first = true;
-            server = GameServerApp.Create(new[] { "--urls", "http://127.0.0.1:0" });
+            server = GameServerApp.Create(new[] { "--urls", "http://127.0.0.1:0" }.Concat(serverArgs).ToArray());
             server.StartAsync().GetAwaiter().GetResult();
             Url = server.Urls.First();
             Environment.SetEnvironmentVariable("DALNOLIN_API_URL", Url);
