@@ -38,11 +38,13 @@ namespace DalnolinPlayer
             ["PlayMenu"] = new Type[0],
         };
 
-        /// <summary>Wired objects that a scene holds hidden at load, as its layout has them: the
-        /// panels that the scripts toggle open.</summary>
+        /// <summary>Objects, by path, that a scene holds hidden at load, as its layout has them: the
+        /// panels that the scripts toggle open, and the Register terms tick (the checkbox's first
+        /// child), unticked until the user clicks the checkbox.</summary>
         public static readonly Dictionary<string, string[]> Hidden = new Dictionary<string, string[]>
         {
             ["MainMenu"] = new[] { "Notifications", "HeroStats", "PlayMenu", "Opacity" },
+            ["Register"] = new[] { "ActiveCheckbox/ActiveCheckbox 0" },
         };
 
         public static void Build(string name)
@@ -67,10 +69,8 @@ namespace DalnolinPlayer
             foreach (var behaviour in made) Wire(behaviour, made);
             foreach (string hidden in Hidden.GetValueOrDefault(name, new string[0]))
             {
-                Engine.Live.FirstOrDefault(g => g.name == hidden)?.SetActive(false);
+                GameObject.Find(hidden).SetActive(false);
             }
-            // The Register scene holds the terms tick unticked until the user clicks the checkbox.
-            foreach (var register in made.OfType<Register>()) register.ActiveCheckbox.transform.GetChild(0).gameObject.SetActive(false);
             Engine.EndLoad();
         }
 

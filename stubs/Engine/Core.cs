@@ -76,7 +76,6 @@ namespace UnityEngine
         private bool active = true;
 
         public string tag = "Untagged";
-        public string sceneName;
 
         public GameObject() : this("New Game Object") { }
 
@@ -164,7 +163,7 @@ namespace UnityEngine
 
         internal GameObject CopyTree(Dictionary<object, object> map)
         {
-            var copy = new GameObject(name) { tag = tag, active = active, sceneName = EngineHost.Engine.ActiveScene };
+            var copy = new GameObject(name) { tag = tag, active = active };
             map[this] = copy;
             map[transform] = copy.transform;
             foreach (Transform child in transform.Children)

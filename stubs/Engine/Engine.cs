@@ -31,11 +31,7 @@ namespace EngineHost
 
         public static IEnumerable<GameObject> Live => all.Where(g => !g.destroyed).ToList();
 
-        internal static void Register(GameObject go)
-        {
-            go.sceneName = ActiveScene;
-            all.Add(go);
-        }
+        internal static void Register(GameObject go) => all.Add(go);
 
         internal static void Unregister(GameObject go) => all.Remove(go);
 

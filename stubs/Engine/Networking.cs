@@ -46,7 +46,6 @@ namespace UnityEngine.Networking
         public bool chunkedTransfer;
         public long responseCode { get; private set; }
         public bool isNetworkError { get; private set; }
-        public string error { get; private set; }
 
         public UnityWebRequest(string url, string method)
         {
@@ -95,7 +94,6 @@ namespace UnityEngine.Networking
             catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is UriFormatException || e is InvalidOperationException)
             {
                 isNetworkError = true;
-                error = e.Message;
             }
             finally
             {

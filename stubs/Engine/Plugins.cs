@@ -126,6 +126,5 @@ namespace SIS
         public static void ShowMessage(string text) =>
             GetInstance().transform.Find("Message Window/Text").GetComponent<Text>().text = text;
 
-        internal static void Select(string id, bool selected) => (selected ? itemSelectedEvent : itemDeselectedEvent)?.Invoke(id);
     }
 }

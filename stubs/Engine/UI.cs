@@ -58,12 +58,9 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine
 {
-    public class AudioClip : Object { }
-
     public class AudioSource : Behaviour
     {
         public float volume = 1;
-        public AudioClip clip;
         public bool isPlaying { get; private set; }
 
         public void Play()

@@ -130,9 +130,7 @@ namespace UnityEngine
         public static int GetInt(string key) => values.TryGetValue(key, out var v) && v is int i ? i : 0;
         public static float GetFloat(string key) => values.TryGetValue(key, out var v) && v is float f ? f : 0;
         public static bool HasKey(string key) => values.ContainsKey(key);
-        public static void DeleteKey(string key) => values.Remove(key);
         public static void DeleteAll() => values.Clear();
-        public static void Save() { }
     }
 
     public class TextAsset : Object
@@ -165,7 +163,7 @@ namespace UnityEngine
             }
             if (type == typeof(GameObject) || type == typeof(Object))
             {
-                var prefab = new GameObject(Path.GetFileName(path)) { sceneName = "Resources" };
+                var prefab = new GameObject(Path.GetFileName(path));
                 Engine.Unregister(prefab);
                 return prefab;
             }
