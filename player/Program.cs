@@ -30,6 +30,7 @@ namespace DalnolinPlayer
             }) { IsBackground = true };
 
             Console.WriteLine("Dalnolin player. Commands: show, tap METHOD [ARG], click PATH, type PATH TEXT, slide PATH VALUE, key KEY, wait SECONDS, buy PRODUCT, quit");
+            PlayerPrefs.Open(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Dalnolin", "PlayerPrefs.json"));
             Host.Open(SceneTable.FirstScene);
             Host.Settle(true);
             Flush();

@@ -33,9 +33,9 @@ namespace DalnolinPlayer
             ["FindingMatch"] = new[] { typeof(Matching) },
             ["Game"] = new[] { typeof(Game) },
             ["Credits"] = new[] { typeof(Credits) },
-            ["Wallet"] = new[] { typeof(WalletLanguage) },
-            ["Profile"] = new Type[0],
-            ["PlayMenu"] = new Type[0],
+            ["Wallet"] = new[] { typeof(WalletLanguage), typeof(Credits) },
+            ["Profile"] = new[] { typeof(Credits) },
+            ["PlayMenu"] = new[] { typeof(Credits) },
         };
 
         /// <summary>Objects, by path, that a scene holds hidden at load, as its layout has them: the

@@ -147,7 +147,7 @@ public class BetMatchs : MonoBehaviour
         // Converts the displayed fragments to integer units. For example, 2.5 becomes 250000000.
         // The int cast limits stakes to about 21.47 fragments. Any text that does not parse
         // throws.
-        int betAmount = (int)(Double.Parse(fragment.text) * 100_000_000);
+        int betAmount = (int)Math.Round(Double.Parse(fragment.text) * 100_000_000);
 
         // A zero stake is rejected on the client before any request is sent.
         if (betAmount == 0)

@@ -581,6 +581,7 @@ public class Clans : MonoBehaviour
 
     public IEnumerator CallLiveClan()
     {
+        this.Confirm_PopUp.SetActive(false);
         DalnolinHttp dalnolinHttp = new DalnolinHttp(new Http(), null);
 
         Params paramaters = new Params();

@@ -492,13 +492,6 @@ public class Game : MonoBehaviour
             enemyAbility.damage += enemyAbility.effect.damage;
             enemyAbility.skill += enemyAbility.effect.skill;
 
-            if (enemyCritic)
-            {
-                Debug.Log("Enemy player has made a critic");
-                // A critic adds half of the attacker's damage, rounded down. Example: damage 7
-                // adds 3.
-                playerAppliedDamage += (int)Math.Floor(enemyAbility.damage * 0.5);
-            }
             Versus.transform.Find("PlayerTwoCard_VS").Find("Disabled").GetComponent<Image>().enabled = false;
         }
         else
@@ -526,6 +519,15 @@ public class Game : MonoBehaviour
         else
         {
             Versus.transform.Find("PlayerOneCard_VS").Find("Disabled").GetComponent<Image>().enabled = true;
+        }
+
+        // The enemy's critic counts its damage after my card's effect has changed it.
+        if (!ability.effect.cancelEffect && enemyCritic)
+        {
+            Debug.Log("Enemy player has made a critic");
+            // A critic adds half of the attacker's damage, rounded down. Example: damage 7
+            // adds 3.
+            playerAppliedDamage += (int)Math.Floor(enemyAbility.damage * 0.5);
         }
 
         String winnerType;

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using EngineHost;
+using Newtonsoft.Json;
 
 namespace UnityEngine
 {
@@ -123,9 +124,30 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         private static readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public static void SetString(string key, string value) => values[key] = value;
-        public static void SetInt(string key, int value) => values[key] = value;
-        public static void SetFloat(string key, float value) => values[key] = value;
+        private static string file;
+
+        /// <summary>Keeps the values in a file between runs, as the engine does: reads it once and
+        /// writes it on every change. Left unnamed (tests), the values stay in memory.</summary>
+        public static void Open(string path)
+        {
+            file = path;
+            if (!File.Exists(path)) return;
+            var settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
+            foreach (var pair in JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(path), settings))
+                values[pair.Key] = pair.Value is long l ? (int)l : pair.Value is double d ? (float)d : pair.Value;
+        }
+
+        private static void Set(string key, object value)
+        {
+            values[key] = value;
+            if (file == null) return;
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, JsonConvert.SerializeObject(values));
+        }
+
+        public static void SetString(string key, string value) => Set(key, value);
+        public static void SetInt(string key, int value) => Set(key, value);
+        public static void SetFloat(string key, float value) => Set(key, value);
         public static string GetString(string key) => values.TryGetValue(key, out var v) && v is string s ? s : "";
         public static int GetInt(string key) => values.TryGetValue(key, out var v) && v is int i ? i : 0;
         public static float GetFloat(string key) => values.TryGetValue(key, out var v) && v is float f ? f : 0;

@@ -1,4 +1,5 @@
 using System.Linq;
+using DalnolinPlayer;
 using UnityEngine;
 using Xunit;
 
@@ -148,6 +149,7 @@ namespace Dalnolin.Tests
             Assert.Equal("Do you want to leave the clan?", play.Text("Confirm_PopUp/Confirm_Popup/Message"));
             play.Do("click Confirm_PopUp/Confirm_Popup/Button_Confirm");
             Assert.True(Popup(play, "LeaveClanOK"));
+            Assert.False(Commands.Resolve("Confirm_PopUp").activeSelf);
             Assert.Equal(0, Panel("Search"));
             play.Do("tap ButtonLiveClan").Do("click Confirm_PopUp/Confirm_Popup/Button_Confirm");
             Assert.True(Popup(play, "YouNotInClan"));

@@ -207,12 +207,13 @@ namespace Dalnolin.Tests
             Menu(play, Heroes(play, "jonas", 0).token);
             foreach (var (method, scene) in new[] { ("OpenShop", "Shop"), ("OpenMarket", "Market"), ("GoToItems", "Items"),
                 ("GoToAbilities", "Abilities"), ("GoToArks", "Arks"), ("GoToRanking", "Ranking"), ("GoToClans", "Clans"),
-                ("GoToCredits", "Credits"), ("GoToWallet", "Wallet"), ("GoToHeroes", "Profile"), ("GoToSelectClass", "SelectClass") })
+                ("GoToCredits", "Credits"), ("GoToWallet", "Wallet"), ("GoToHeroes", "Profile"), ("GoToMatching", "PlayMenu"), ("GoToSelectClass", "SelectClass") })
             {
                 Shop.lastType = "ABILITIES";
                 play.Open("MainMenu").Do("tap " + method);
                 Assert.Equal(scene, play.Scene);
                 if (scene == "Shop") Assert.Equal("ITEMS", Shop.lastType);
+                if (scene is "Credits" or "Wallet" or "Profile" or "PlayMenu") Assert.Equal("MainMenu", play.Do("tap GoBack").Scene);
             }
             play.Open("MainMenu").Do("tap CloseGame");
             Assert.True(Engine.QuitRequested);

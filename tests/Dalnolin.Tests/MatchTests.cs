@@ -137,12 +137,13 @@ namespace Dalnolin.Tests
             play.Do("tap OpenPlaceBetPopUp");
             for (int i = 0; i < 6; i++) play.Do("tap IncreaseDalnolinBetAmountInOne");
             Assert.Equal("4.0", play.Text(amount));
-            play.Do("tap DecreaseDalnolinBetAmountInOne").Do("tap IncreaseDalnolinBetAmountInOneDecimal");
-            Assert.Equal("3.1", play.Text(amount));
+            play.Do("tap DecreaseDalnolinBetAmountInOne").Do("tap DecreaseDalnolinBetAmountInOne");
+            for (int i = 0; i < 3; i++) play.Do("tap IncreaseDalnolinBetAmountInOneDecimal");
+            Assert.Equal("2.3", play.Text(amount));
             play.Do("click PlaceBetButton").Wait(0.1f);
             Assert.Equal("FindingMatch", play.Scene);
             var bet = play.Api("GET", "/matching/bet", null, ben).body.Single();
-            Assert.Equal(310000000L, (long)bet["amount"]);
+            Assert.Equal(230000000L, (long)bet["amount"]);
             play.Api("POST", "/matching/bet/" + bet["id"], new { }, ben);
             play.Wait(8);
             Assert.Equal("Game", play.Scene);
