@@ -131,6 +131,7 @@ namespace UnityEngine
         public static void Open(string path)
         {
             file = path;
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
             if (!File.Exists(path)) return;
             var settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
             foreach (var pair in JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(path), settings))
@@ -140,9 +141,7 @@ namespace UnityEngine
         private static void Set(string key, object value)
         {
             values[key] = value;
-            if (file == null) return;
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, JsonConvert.SerializeObject(values));
+            if (file != null) File.WriteAllText(file, JsonConvert.SerializeObject(values));
         }
 
         public static void SetString(string key, string value) => Set(key, value);
