@@ -42,8 +42,8 @@ public class BetMatchs : MonoBehaviour
     }
 
     /// <summary>
-    /// Polls forever by yielding into a new copy of itself after each fetch and wait. It stops only
-    /// when the object is destroyed or its coroutines are stopped.
+    /// Polls forever by starting a new copy of itself after each fetch and wait, so only one copy
+    /// runs at a time. It stops only when the object is destroyed or its coroutines are stopped.
     /// </summary>
     public IEnumerator GetMatchesData()
     {
@@ -53,7 +53,7 @@ public class BetMatchs : MonoBehaviour
         yield return dalnolinHttp.Get($"{paramaters.ApiUrl}/matching/bet");
         SetMatchData(GameUtils.GetmatchesFromJson(dalnolinHttp.response.Body));
         yield return new WaitForSeconds(3);
-        yield return GetMatchesData();
+        StartCoroutine(GetMatchesData());
     }
 
     public void SetMatchData(Match[] matches)

@@ -36,8 +36,13 @@ public class CreateHero : MonoBehaviour
 
     public void CreateNewHero()
     {
+        // A press while the request runs ("..." shown) is ignored, so no second hero is asked for.
         // The caption is saved before it becomes "..." so every path in CallCreateNewHero can put
         // it back.
+        if (CreateHeroButton.GetComponentInChildren<Text>().text == "...")
+        {
+            return;
+        }
         CreateHeroButtonText = CreateHeroButton.GetComponentInChildren<Text>().text;
         CreateHeroButton.GetComponentInChildren<Text>().text = "...";
         StartCoroutine(CallCreateNewHero());
@@ -134,6 +139,10 @@ public class CreateHero : MonoBehaviour
                 }
 
                 SceneManager.LoadScene("MainMenu");
+            }
+            else
+            {
+                PopupConfirm.Show(i18n.__("Error"), i18n.__("InternalError"));
             }
 
             yield break;

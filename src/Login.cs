@@ -70,8 +70,12 @@ public class Login : MonoBehaviour
 
     public void LoginUser()
     {
-        // The label is saved here and restored on every failure path so the "..." busy marker
-        // never sticks.
+        // A press while the sign-in runs ("..." shown) is ignored. The label is saved here and
+        // restored on every failure path so the "..." busy marker never sticks.
+        if (LoginButton.GetComponentInChildren<Text>().text == "...")
+        {
+            return;
+        }
         LoginButtonText = LoginButton.GetComponentInChildren<Text>().text;
         LoginButton.GetComponentInChildren<Text>().text = "...";
         StartCoroutine(CallLoginUser());

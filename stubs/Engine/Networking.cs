@@ -34,7 +34,7 @@ namespace UnityEngine.Networking
         public override bool isDone => task.IsCompleted;
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         private readonly System.Collections.Generic.Dictionary<string, string> headers = new System.Collections.Generic.Dictionary<string, string>();
@@ -57,6 +57,9 @@ namespace UnityEngine.Networking
 
         /// <summary>As in Unity, a DELETE request gets no download handler.</summary>
         public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, "DELETE");
+
+        /// <summary>Nothing to release here: the HttpClient is shared and each answer is disposed once read.</summary>
+        public void Dispose() { }
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
 

@@ -75,6 +75,7 @@ public class GameUtilsTests
         Assert.Equal(("m1", 50), (match.id, match.amount));
         Assert.Equal(("u-ana", "ana"), (match.user.id, match.user.username));
         Assert.Equal(("ana's hero", "warrior", 4, 3), (match.user.character.name, match.user.character.classId, match.user.character.exp.level, match.user.character.skin));
+        Assert.Equal((101, 202), (match.user.character.life, match.user.character.energy));
         Assert.Equal((1850, "Soldier"), (match.user.elo.current, match.user.elo.rank));
     }
 }

@@ -125,8 +125,12 @@ namespace Dalnolin.Tests
             Assert.Contains("4 to 14 letters", Popup(play));
             // Another client takes the abilities first: the server refuses the second hero.
             Give(play, token, "Elsewhere", "cls-berserker");
-            play.Do("type HeroName Latecomer").Do("tap CreateNewHero");
+            // Pressed twice before the answer: the second press is ignored and the caption comes back.
+            play.Do("type HeroName Latecomer");
+            DalnolinPlayer.Commands.Run("tap CreateNewHero", false);
+            play.Do("tap CreateNewHero");
             Assert.EndsWith("Something went wrong. Please try again later.", Popup(play));
+            Assert.Equal("CREATE", play.Text("CreateHeroButton/Text"));
             play.Do("tap GoBack").Do("wait 0.1");
             Assert.Equal("SelectClass", play.Scene);
         }

@@ -43,6 +43,7 @@ public class UserStorageTests
 
         Assert.Equal(("u-ana", "ana"), (user.id, user.username));
         Assert.Equal(("ana's hero", "warrior", 4, 3), (user.character.name, user.character.classId, user.character.exp.level, user.character.skin));
+        Assert.Equal((101, 202), (user.character.life, user.character.energy));
         Assert.Equal((1850, "Soldier", 1800, 150), (user.elo.current, user.elo.rank, user.elo.baseElo, user.elo.left));
     }
 

@@ -67,12 +67,17 @@ namespace Dalnolin.Data
         }
 
         /// <summary>
-        /// The hash is per instance, so two Arks that Equals calls equal usually hash differently
-        /// in a dictionary.
+        /// XOR of the same fields Equals uses, so Arks that Equals calls equal hash alike; a null
+        /// field adds 0.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (this.id != null ? this.id.GetHashCode() : 0) ^
+            (this.name != null ? this.name.GetHashCode() : 0) ^
+            (this.type != null ? this.type.GetHashCode() : 0) ^
+            (this.content != null ? this.content.GetHashCode() : 0) ^
+            this.buyPrice.GetHashCode() ^
+            (this.buyWith != null ? this.buyWith.GetHashCode() : 0);
         }
     }
 }

@@ -79,7 +79,7 @@ namespace Dalnolin.Http {
         /// <param name="url"> Full URL of the API.</param> 
         /// <param name="headers"> String map to pass key-value pairs that represent request headers</param> 
         public IEnumerator Delete(string url, Dictionary<string, string> headers = null) {
-            UnityWebRequest webRequest = UnityWebRequest.Delete(url);
+            using UnityWebRequest webRequest = UnityWebRequest.Delete(url);
             SetHeaders(headers, webRequest);
             yield return webRequest.SendWebRequest();
             // Only transport failures throw; HTTP error statuses such as 404 or 500 still produce
@@ -101,7 +101,7 @@ namespace Dalnolin.Http {
         /// <param name="url"> Full URL of the API.</param> 
         /// <param name="headers"> String map to pass key-value pairs that represent request headers</param> 
         public IEnumerator Get(string url, Dictionary<string, string> headers = null) {
-            UnityWebRequest webRequest = UnityWebRequest.Get(url);
+            using UnityWebRequest webRequest = UnityWebRequest.Get(url);
             SetHeaders(headers, webRequest);
             yield return webRequest.SendWebRequest();
             if (!webRequest.isNetworkError) {
@@ -131,7 +131,7 @@ namespace Dalnolin.Http {
         /// <param name="bodyJsonString"> JSON string that represents the data provided in the request body.</param>
         /// <param name="headers"> String map to pass key-value pairs that represent request headers</param> 
         public IEnumerator Post(string url, string bodyJsonString, Dictionary<string, string> headers = null) {
-            var webRequest = new UnityWebRequest(url, "POST");
+            using var webRequest = new UnityWebRequest(url, "POST");
             // A null body makes GetBytes throw before anything is sent, so pass "" for an empty
             // body.
             byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(bodyJsonString);
@@ -163,7 +163,7 @@ namespace Dalnolin.Http {
         public IEnumerator Put(string url, string bodyJsonString, Dictionary<string, string> headers = null) {
             // Built by hand, like Post, so the body is sent as raw UTF-8 JSON with the same
             // Content-Type and no chunking.
-            var webRequest = new UnityWebRequest(url, "PUT");
+            using var webRequest = new UnityWebRequest(url, "PUT");
             byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(bodyJsonString);
             webRequest.uploadHandler = (UploadHandler)new UploadHandlerRaw(bodyRaw);
             webRequest.downloadHandler = (DownloadHandler)new DownloadHandlerBuffer();

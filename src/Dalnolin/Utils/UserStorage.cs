@@ -420,8 +420,8 @@ namespace Dalnolin.Utils
                             (int)user["character"]["exp"]["level"],
                             (int)user["character"]["exp"]["base"]
                         ),
-                        (int)user["character"]["life"],
                         (int)user["character"]["energy"],
+                        (int)user["character"]["life"],
                         (int)user["character"]["skin"]
                     ),
                     new Elo(
