@@ -120,13 +120,14 @@ public class Arks : MonoBehaviour
 
     public void OpenAll()
     {
-        // Walks every card the chest produced. Only cards whose Blur is still active get flipped,
-        // so cards already revealed are not counted twice.
+        // Walks every card the chest produced. Only cards whose Blur is still active and clickable
+        // get flipped, so cards already revealed or mid-flip are not counted twice.
         for (int i = 0; i < arksGrid.transform.childCount; i++)
         {
             var element = arksGrid.transform.GetChild(i).gameObject;
 
-            if (element.transform.Find("Blur").gameObject.activeSelf)
+            if (element.transform.Find("Blur").gameObject.activeSelf &&
+                element.transform.Find("Blur").GetComponent<Button>().interactable)
             {
                 StartCoroutine(DiscoverCard(element));
             }
@@ -203,6 +204,8 @@ public class Arks : MonoBehaviour
 
     private IEnumerator DiscoverCard(GameObject cardClone)
     {
+        // The Blur stops taking clicks as the flip starts, so a card flips and is counted once.
+        cardClone.transform.Find("Blur").GetComponent<Button>().interactable = false;
         // A half turn over 18 frames at 5 degrees each, reaching 85 degrees. The Blur is hidden
         // while the card is edge-on, then the card turns back to 0.
         for (int i = 0; i < 18; i++)
@@ -213,7 +216,7 @@ public class Arks : MonoBehaviour
 
         cardClone.transform.Find("Blur").gameObject.SetActive(false);
 
-        for (int i = 18; i > 0; i--)
+        for (int i = 18; i >= 0; i--)
         {
             cardClone.transform.localRotation = Quaternion.Euler(0, i * 5, 0);
             yield return null;
@@ -276,8 +279,9 @@ public class Arks : MonoBehaviour
         DalnolinHttp dalnolinHttp = new DalnolinHttp(new Http(), null);
         var parameters = new Params();
         yield return dalnolinHttp.Get($"{parameters.ApiUrl}/users");
-        // Stores the body without checking the status code.
-        UserStorage.SaveUserInfo(dalnolinHttp.response.Body);
+        // Stored user info is replaced only on 200. Any other status keeps the old data.
+        if (dalnolinHttp.response.StatusCode == 200)
+            UserStorage.SaveUserInfo(dalnolinHttp.response.Body);
     }
 
     private void UpdateData()

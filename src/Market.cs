@@ -106,8 +106,9 @@ public class Market : MonoBehaviour
 
         yield return gameStatusHttp.Get(paramaters.ApiUrl + "/market");
         // The order list is saved first because SetOrders reads orders from storage, not from the
-        // response.
-        UserStorage.SaveOrders(gameStatusHttp.response.Body);
+        // response. It is replaced only on 200, so an error keeps the last orders.
+        if (gameStatusHttp.response.StatusCode == 200)
+            UserStorage.SaveOrders(gameStatusHttp.response.Body);
         SetOrders();
     }
 
@@ -568,6 +569,9 @@ public class Market : MonoBehaviour
         panelAbility.transform.Find("Cost Body").Find("Cost Number").GetComponent<Text>().text = i18n.__("Cost") + ": " + ability.cost.ToString();
         panelAbility.transform.Find("Rarity Body").Find("Image").GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("Images/Card/rarity_" + ability.rarity);
 
+        // Level is hidden first and shown again only when a minimum level exists, so a
+        // previous ability's level does not stay on screen.
+        panelAbility.transform.Find("Level Body").gameObject.SetActive(false);
         if (ability.requiredLevel > 0)
         {
             panelAbility.transform.Find("Level Body").gameObject.SetActive(true);

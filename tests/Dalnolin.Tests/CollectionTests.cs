@@ -147,5 +147,20 @@ namespace Dalnolin.Tests
             Assert.Equal(6, Commands.Resolve("arksGrid").transform.childCount);
             Assert.False(Commands.Resolve("OpenAllButton").GetComponent<Button>().interactable);
         }
+
+        [Fact]
+        public void AnArkOpenedWhenTheUserCannotBeFetchedKeepsTheStoredUser()
+        {
+            using var play = new Play();
+            Collector.Start(play, "keeper", "ark-dalnolin");
+            play.Do("tap GoToArks");
+            // The open request goes out first; the user fetch after it gets a 404.
+            Assert.Null(Commands.Run("click grid/0/Open", false));
+            Environment.SetEnvironmentVariable("DALNOLIN_API_URL", play.Url + "/gone");
+            play.Wait(2);
+            Environment.SetEnvironmentVariable("DALNOLIN_API_URL", play.Url);
+            Assert.Equal(6, Commands.Resolve("arksGrid").transform.childCount);
+            Assert.Single(new Dalnolin.Utils.UserStorage().RetrieveUserInfo().arks);
+        }
     }
 }

@@ -85,6 +85,18 @@ namespace Dalnolin.Tests
         }
 
         [Fact]
+        public void AStoneAfterAWeaponShowsOnlyThePocketPanel()
+        {
+            using var play = new Play();
+            Collector.Start(play, "stoner", "it-iron-sword", "it-life-stone");
+            play.Do("tap OpenMarket").Do("tap SetUserObjects");
+            Assert.Equal("IRON SWORD", play.Text("PanelItems/Panel_Content/Item_Name"));
+            play.Do("click Grid/1");
+            Assert.Equal("LIFE STONE", play.Text("PanelItemsPocket/Panel_Content/Item_Name"));
+            Assert.Equal("active PanelItems: hidden", play.Changes.Last(c => c.StartsWith("active PanelItems:")));
+        }
+
+        [Fact]
         public void AnEquippedObjectCannotBeSold()
         {
             using var play = new Play();
