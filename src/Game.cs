@@ -1048,12 +1048,19 @@ public class Game : MonoBehaviour
 
         SetHUD();
 
-        // User info and balance are refreshed so other scenes show the new rewards.
+        // User info and balance are refreshed so other scenes show the new rewards; an error
+        // keeps the stored ones.
         yield return dalnolinHttp.Get(paramaters.ApiUrl + "/users");
-        userStorage.SaveUserInfo(dalnolinHttp.response.Body);
+        if (dalnolinHttp.response.StatusCode == 200)
+        {
+            userStorage.SaveUserInfo(dalnolinHttp.response.Body);
+        }
 
         yield return dalnolinHttp.Get(paramaters.ApiUrl + "/users/balance");
-        userStorage.SaveDalnolinBalance(dalnolinHttp.response.Body);
+        if (dalnolinHttp.response.StatusCode == 200)
+        {
+            userStorage.SaveDalnolinBalance(dalnolinHttp.response.Body);
+        }
 
     }
 

@@ -126,16 +126,25 @@ public class Login : MonoBehaviour
                 // below.
                 bool characters = userInfo.SelectToken("characters").HasValues;
 
-                // Balance, notifications and clans are saved without a status check, so a failed
-                // call stores whatever body came back.
+                // Balance, notifications and clans are saved only on 200, so a failed call does
+                // not store its error body.
                 yield return http.Get(paramaters.ApiUrl + "/users/balance");
-                userStorage.SaveDalnolinBalance(http.response.Body);
+                if (http.response.StatusCode == 200)
+                {
+                    userStorage.SaveDalnolinBalance(http.response.Body);
+                }
 
                 yield return http.Get(paramaters.ApiUrl + "/notifications");
-                userStorage.SaveNotifications(http.response.Body);
+                if (http.response.StatusCode == 200)
+                {
+                    userStorage.SaveNotifications(http.response.Body);
+                }
 
                 yield return http.Get(paramaters.ApiUrl + "/clans");
-                userStorage.SaveClans(http.response.Body);
+                if (http.response.StatusCode == 200)
+                {
+                    userStorage.SaveClans(http.response.Body);
+                }
 
                 // The scene loads only after every fetch above has finished, so the next scene can
                 // read all cached data.

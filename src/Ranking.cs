@@ -38,8 +38,12 @@ public class Ranking : MonoBehaviour
         Params paramaters = new Params();
         userInfo = userStorage.RetrieveUserInfo();
         yield return dalnolinHttp.Get(paramaters.ApiUrl + "/ranking");
-        // The body is saved whatever the status code, then read back for display.
-        userStorage.SaveRanking(dalnolinHttp.response.Body);
+        // The body is saved only on 200, then read back for display; an error keeps the last
+        // ranking.
+        if (dalnolinHttp.response.StatusCode == 200)
+        {
+            userStorage.SaveRanking(dalnolinHttp.response.Body);
+        }
         SetRankingData();
     }
 
@@ -50,7 +54,10 @@ public class Ranking : MonoBehaviour
         Params paramaters = new Params();
         userInfo = userStorage.RetrieveUserInfo();
         yield return dalnolinHttp.Get(paramaters.ApiUrl + "/clans");
-        userStorage.SaveClans(dalnolinHttp.response.Body);
+        if (dalnolinHttp.response.StatusCode == 200)
+        {
+            userStorage.SaveClans(dalnolinHttp.response.Body);
+        }
         SetClansData();
     }
 

@@ -198,19 +198,31 @@ public class Register : MonoBehaviour
             // 4600.
             userStorage.SaveTokenExpiration(Dalnolin.Utils.Time.Now() + (long)body.SelectToken("expires_in"));
 
-            // These requests run after the token is saved and their bodies are stored whatever
-            // their status.
+            // These requests run after the token is saved and their bodies are stored only on 200,
+            // so a failed call does not store its error body.
             yield return dalnolinHttp.Get(paramaters.ApiUrl + "/users");
-            userStorage.SaveUserInfo(dalnolinHttp.response.Body);
+            if (dalnolinHttp.response.StatusCode == 200)
+            {
+                userStorage.SaveUserInfo(dalnolinHttp.response.Body);
+            }
 
             yield return dalnolinHttp.Get(paramaters.ApiUrl + "/users/balance");
-            userStorage.SaveDalnolinBalance(dalnolinHttp.response.Body);
+            if (dalnolinHttp.response.StatusCode == 200)
+            {
+                userStorage.SaveDalnolinBalance(dalnolinHttp.response.Body);
+            }
 
             yield return dalnolinHttp.Get(paramaters.ApiUrl + "/notifications");
-            userStorage.SaveNotifications(dalnolinHttp.response.Body);
+            if (dalnolinHttp.response.StatusCode == 200)
+            {
+                userStorage.SaveNotifications(dalnolinHttp.response.Body);
+            }
 
             yield return dalnolinHttp.Get(paramaters.ApiUrl + "/clans");
-            userStorage.SaveClans(dalnolinHttp.response.Body);
+            if (dalnolinHttp.response.StatusCode == 200)
+            {
+                userStorage.SaveClans(dalnolinHttp.response.Body);
+            }
 
             SceneManager.LoadScene("SelectClass");
         }

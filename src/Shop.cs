@@ -482,7 +482,9 @@ public class Shop : MonoBehaviour {
 
     yield return dalnolinHttp.Get(parameters.ApiUrl + "/users");
 
-    this.UserStorage.SaveUserInfo(dalnolinHttp.response.Body);
+    if(dalnolinHttp.response.StatusCode == 200) {
+      this.UserStorage.SaveUserInfo(dalnolinHttp.response.Body);
+    }
   }
 
   /// <summary>
