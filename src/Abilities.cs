@@ -95,11 +95,13 @@ public class Abilities : MonoBehaviour
                 GetEquippedAbilities();
             }
         );
+        int oldTiles = grid.transform.childCount;
         GetAbilities();
         GetEquippedAbilities();
-        // Clicks the first tile so the detail card and equip button are bound to an ability when
-        // the screen opens. This assumes the filtered grid has at least one tile.
-        grid.transform.GetChild(0).GetComponent<Button>().onClick.Invoke();
+        // Clicks the first new tile so the detail card and equip button are bound to an ability when
+        // the screen opens. The old tiles stay children until the end of the frame, so the new ones
+        // start after them; an empty filtered grid has no tile to click.
+        if (grid.transform.childCount > oldTiles) grid.transform.GetChild(oldTiles).GetComponent<Button>().onClick.Invoke();
     }
 
     private int CountInOtherCharacters(Ability ability) {
@@ -193,10 +195,9 @@ public class Abilities : MonoBehaviour
                 icon.transform.Find("Damage").Find("Number").GetComponent<Text>().color = Color.grey;
                 icon.transform.Find("Skill").GetComponent<Image>().color = Color.grey;
                 icon.transform.Find("Skill").Find("Number").GetComponent<Text>().color = Color.grey;
-                // Setting this to 1 makes the badge below subtract one more copy when the tile is
-                // greyed. With 3 owned, 1 held elsewhere and this one equipped, the badge reads
-                // "1/3".
-                bgTransparency = 1;
+                // Setting this to 1 makes the badge below subtract the copy equipped on this hero.
+                // With 3 owned, 1 held elsewhere and this one equipped, the badge reads "1/3".
+                bgTransparency = equippedAbilities.Contains(ability) ? 1 : 0;
             }
 
             icon.transform.Find("Image").GetComponent<Image>().sprite = sprite;
@@ -402,10 +403,9 @@ public class Abilities : MonoBehaviour
         json.Add(new JProperty("abilities", abilities));
         json.Add(new JProperty("items", items));
 
-        // Sends the full loadout, including the hero's current items, to the hero id in
-        // CharacterIDHolder. The user is fetched again only after a 200 response, so local storage
-        // keeps the server's state.
-        yield return dalnolinHttp.Put(paramaters.ApiUrl + "/characters/" + CharacterIDHolder.id, json.ToString());
+        // Sends the full loadout, including the hero's current items, to the hero shown. The user is
+        // fetched again only after a 200 response, so local storage keeps the server's state.
+        yield return dalnolinHttp.Put(paramaters.ApiUrl + "/characters/" + character.id, json.ToString());
         if(dalnolinHttp.response.StatusCode != 200)
         {
             PopupConfirm.Show(i18n.__("Error"), i18n.__("InternalError"));
@@ -554,9 +554,9 @@ public class Abilities : MonoBehaviour
                 if (a.id == ability.id)
                 {
                     selected = true;
-                    // Marks whether the current hero holds a copy, so the sell check counts that
+                    // Marks whether the hero shown holds a copy, so the sell check counts that
                     // copy as taken.
-                    if (c.id == user.characterId)
+                    if (c.id == character.id)
                     {
                         selectedOnCurrentCharacter = true;
                         currentCharacterAmount = 1;
@@ -680,13 +680,16 @@ public class Abilities : MonoBehaviour
             }
         }
         // The default hero is saved on the server, then the user is fetched again. The fetched
-        // body is stored without checking the GET status.
+        // body is stored only after a 200 response.
         yield return dalnolinHttp.Put(paramaters.ApiUrl + "/users", Http.DictionaryToJson(data));
 
         if (dalnolinHttp.response.StatusCode == 200)
         {
             yield return dalnolinHttp.Get(paramaters.ApiUrl + "/users");
-            userStorage.SaveUserInfo(dalnolinHttp.response.Body);
+            if (dalnolinHttp.response.StatusCode == 200)
+            {
+                userStorage.SaveUserInfo(dalnolinHttp.response.Body);
+            }
         }
         yield break;
     }

@@ -121,16 +121,15 @@ public class Items : MonoBehaviour {
     }
 
     /// <summary>
-    /// Counts how many times an item id is equipped on characters other than the user's default
-    /// characterId. This may differ from the character shown when CharacterIDHolder.id is set.
+    /// Counts how many times an item id is equipped on characters other than the one shown, the
+    /// character selected in Start.
     /// </summary>
     private int CountInOtherCharacters(Item item){
         int result = 0;
 
         foreach(Character character in this.user.characters){
-            // The character compared here is user.characterId, not the character selected in
-            // Start.
-            if(this.user.characterId != character.id){
+            // The character compared here is the one selected in Start.
+            if(this.character.id != character.id){
                 foreach(Item itemAux in character.items){
                     if(itemAux.id == item.id){
                         result ++;
@@ -159,9 +158,9 @@ public class Items : MonoBehaviour {
 
         bool isFirstItem = true;
         this.listedItems = new List<Item>();
+        this.lastType = type;
         foreach(var item in this.user.items){
             if(item.type == type){
-                this.lastType = type;
 
                 // Items with a null class id fit every class, so the "Only for" filter never hides
                 // them.
@@ -524,9 +523,8 @@ public class Items : MonoBehaviour {
 
         JObject json = new JObject(new JProperty("abilities", abilities), new JProperty("items", items));
             
-        // The target character is CharacterIDHolder.id even when Start fell back to
-        // user.characterId.
-        yield return dalnolinHttp.Put(paramaters.ApiUrl + "/characters/" + CharacterIDHolder.id, json.ToString());
+        // The target character is the one shown, also when Start fell back to user.characterId.
+        yield return dalnolinHttp.Put(paramaters.ApiUrl + "/characters/" + this.character.id, json.ToString());
         Debug.Log(dalnolinHttp.response.Body);
         if(dalnolinHttp.response.StatusCode != 200) {
             PopupConfirm.Show(this.i18n.__("Error"), i18n.__("InternalError"));
@@ -586,7 +584,7 @@ public class Items : MonoBehaviour {
                 if (itemAux.id == item.id)
                 {
                     itemIsEquiped = true;
-                    if (character.id == this.user.characterId)
+                    if (character.id == this.character.id)
                     {
                         itemEquipedOnCurrentChar = true;
                         isEquippedOverall = 1;

@@ -14,6 +14,27 @@ namespace Dalnolin.Tests
 
         static string[] Ids(JToken list) => list.Select(x => (string)x["id"]).ToArray();
 
+        /// <summary>Two heroes, Second the default wearing the iron sword; First is picked in the menu
+        /// while the server refuses the switch, so First is shown and Second stays the stored default.</summary>
+        static string PickTheOtherHero(Play play, string name)
+        {
+            string token = play.Account(name);
+            foreach (string id in new[] { "gust", "gust", "ward", "ward", "jolt", "sand-fang" })
+                play.Api("POST", "/shop/abilities/ab-" + id + "/buy", new { }, token);
+            Collector.Hero(play, token, "First");
+            Collector.Hero(play, token, "Second");
+            play.Api("POST", "/shop/items/it-iron-sword/buy", new { }, token);
+            string second = (string)Collector.User(play, token)["characters"][1]["id"];
+            play.Api("PUT", "/characters/" + second, new { items = new[] { "it-iron-sword" } }, token);
+            play.Api("PUT", "/users", new { characterId = second }, token);
+            play.SignIn(token);
+            play.Open("TapToStart").Do("tap GotoLogin");
+            Environment.SetEnvironmentVariable("DALNOLIN_API_URL", play.Url + "/gone");
+            play.Do("click Grid/0");
+            Environment.SetEnvironmentVariable("DALNOLIN_API_URL", play.Url);
+            return token;
+        }
+
         [Fact]
         public void ItemsEquipsAWeaponAndSellsAStone()
         {
@@ -49,6 +70,27 @@ namespace Dalnolin.Tests
             Assert.Equal("OAK STAFF", play.Text(Item + "Item_Name"));
             play.Do("click " + Item + "Button_Equip_Item");
             Assert.Contains("This item is not for your hero's class.", Collector.Popup(play));
+        }
+
+        [Fact]
+        public void ItemsOpenedWithNoHeroPickedSaveToTheDefaultHero()
+        {
+            using var play = new Play();
+            string token = Collector.Start(play, "fallback", "it-iron-sword");
+            Dalnolin.Utils.CharacterIDHolder.id = null;
+            play.Do("tap GoToItems").Do("click grid/1").Do("click " + Item + "Button_Equip_Item");
+            Assert.Equal(new[] { "it-iron-sword" }, Ids(Collector.User(play, token)["characters"][0]["items"]));
+        }
+
+        [Fact]
+        public void ItemsOfAHeroThatIsNotTheDefaultCountTheDefaultsCopies()
+        {
+            using var play = new Play();
+            PickTheOtherHero(play, "lender");
+            play.Do("tap GoToItems");
+            Assert.Equal("1/2", play.Text("grid/0/Badge/Number"));
+            play.Do("click grid/1").Do("click " + Item + "Button_Equip_Item");
+            Assert.Contains("already equipped on another hero", Collector.Popup(play));
         }
 
         [Fact]
@@ -111,6 +153,19 @@ namespace Dalnolin.Tests
             Assert.Equal("Cost: 104/120", play.Text("totalCostText"));
             play.Do("click Grid/2").Do("wait 0.1");
             Assert.Equal("SelectClass", play.Scene);
+        }
+
+        [Fact]
+        public void AFullLoadoutIsSavedToTheHeroShownNotTheDefault()
+        {
+            using var play = new Play();
+            string token = PickTheOtherHero(play, "keeper");
+            JToken second = Collector.User(play, token)["characters"][1];
+            play.Do("tap GoToAbilities").Do("click grid/0").Do("click abilityEquipButton").Do("click grid/0").Do("click abilityEquipButton");
+            JToken heroes = Collector.User(play, token)["characters"];
+            Assert.Contains("ab-slash", Ids(heroes[0]["abilities"]));
+            Assert.Equal(Ids(second["abilities"]), Ids(heroes[1]["abilities"]));
+            Assert.Equal(new[] { "it-iron-sword" }, Ids(heroes[1]["items"]));
         }
 
         [Fact]
