@@ -49,8 +49,8 @@ public class Clans : MonoBehaviour
     }
 
     /// <summary>
-    /// Fetches every clan, stores the response body as it arrives, then redraws. The status code is
-    /// not checked, so an error body is stored as well.
+    /// Fetches every clan, stores the response body of a 200 reply, then redraws from the stored
+    /// list; an error reply keeps the list stored before.
     /// </summary>
     public IEnumerator GetClanData()
     {
@@ -58,7 +58,8 @@ public class Clans : MonoBehaviour
         Params paramaters = new Params();
         yield return dalnolinHttp.Get(paramaters.ApiUrl + "/clans");
 
-        this.userStorage.SaveClans(dalnolinHttp.response.Body);
+        if (dalnolinHttp.response.StatusCode == 200)
+            this.userStorage.SaveClans(dalnolinHttp.response.Body);
         this.ShowClan();
     }
 
@@ -78,6 +79,7 @@ public class Clans : MonoBehaviour
         else
         {
             this.hasClan = false;
+            this.NewButton.gameObject.SetActive(true);
             // The back button leaves the scene first; PrintSearch then replaces that listener with
             // the same action.
             this.SetBack(GoBack);

@@ -87,8 +87,8 @@ public class MainMenu : MonoBehaviour
         userStorage = new UserStorage();
 
         // RefreshUser yields on a network request, so ShowUserData and PrintUserStats below render
-        // the user data cached from before this request. The fresh reply is only saved to storage,
-        // not shown, until the scene loads again.
+        // the user data cached from before this request. A 200 reply is only saved to storage, not
+        // shown, until the scene loads again.
         StartCoroutine(RefreshUser());
 
         ShowUserData(userStorage.RetrieveUserInfo());
@@ -129,10 +129,12 @@ public class MainMenu : MonoBehaviour
         DalnolinHttp http = new DalnolinHttp(new Dalnolin.Http.Http());
 
         yield return http.Get(paramaters.ApiUrl + "/shop/items");
-        userStorage.SaveShopItems(http.response.Body);
+        if (http.response.StatusCode == 200)
+            userStorage.SaveShopItems(http.response.Body);
 
         yield return http.Get(paramaters.ApiUrl + "/shop/abilities");
-        userStorage.SaveShopAbilities(http.response.Body);
+        if (http.response.StatusCode == 200)
+            userStorage.SaveShopAbilities(http.response.Body);
     }
 
     IEnumerator RefreshNotifications()
@@ -141,7 +143,8 @@ public class MainMenu : MonoBehaviour
 
         yield return http.Get(paramaters.ApiUrl + "/notifications");
 
-        userStorage.SaveNotifications(http.response.Body);
+        if (http.response.StatusCode == 200)
+            userStorage.SaveNotifications(http.response.Body);
     }
 
     IEnumerator RefreshUser()
@@ -150,7 +153,8 @@ public class MainMenu : MonoBehaviour
         Params parameters = new Params();
         yield return http.Get(parameters.ApiUrl + "/users");
 
-        userStorage.SaveUserInfo(http.response.Body);
+        if (http.response.StatusCode == 200)
+            userStorage.SaveUserInfo(http.response.Body);
     }
 
     public void GoToHeroes()
@@ -230,7 +234,7 @@ public class MainMenu : MonoBehaviour
         else
         {
             UserStorage storage = new UserStorage();
-            Notification[] notifications = storage.RetrieveNotifications();
+            Notification[] notifications = storage.RetrieveNotifications() ?? new Notification[0];
 
             // Destroy is deferred to the end of the frame, so old children linger for one frame
             // alongside the new ones; the grid layout may briefly show both.
@@ -510,8 +514,8 @@ public class MainMenu : MonoBehaviour
     public IEnumerator SetDefaultCharacter(string id)
     {
         // The selected hero is redrawn locally before the server call, so the UI changes at once.
-        // The cached user is only replaced after a 200 reply to the PUT; on other codes the stored
-        // characterId keeps its old value.
+        // The cached user is only replaced after a 200 reply to the PUT and to the GET that follows;
+        // on other codes the stored characterId keeps its old value.
         User allUserInfo = this.userStorage.RetrieveUserInfo();
         allUserInfo.characterId = id;
         ShowUserData(allUserInfo);
@@ -530,7 +534,8 @@ public class MainMenu : MonoBehaviour
         if (http.response.StatusCode == 200)
         {
             yield return http.Get(paramaters.ApiUrl + "/users");
-            userStorage.SaveUserInfo(http.response.Body);
+            if (http.response.StatusCode == 200)
+                userStorage.SaveUserInfo(http.response.Body);
         }
     }
 

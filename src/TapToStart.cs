@@ -47,30 +47,39 @@ public class TapToStart : MonoBehaviour {
     DalnolinHttp dalnolinHttp = new DalnolinHttp(new Http(), this.userStorage.Logout);
     Params paramaters = new Params();
     
-		// Each response body is saved whatever its status; later screens read these stores.
+		// Each response body is saved only from a 200 reply, so an error keeps what an earlier start
+		// stored; later screens read these stores.
 		yield return dalnolinHttp.Get(paramaters.ApiUrl + "/classes");
-    this.userStorage.SaveClasses(dalnolinHttp.response.Body);
+    if(dalnolinHttp.response.StatusCode == 200)
+      this.userStorage.SaveClasses(dalnolinHttp.response.Body);
 
     yield return dalnolinHttp.Get(paramaters.ApiUrl + "/items");
-    this.userStorage.SaveItems(dalnolinHttp.response.Body);
+    if(dalnolinHttp.response.StatusCode == 200)
+      this.userStorage.SaveItems(dalnolinHttp.response.Body);
 
 		yield return dalnolinHttp.Get(paramaters.ApiUrl + "/abilities");
-		this.userStorage.SaveAbilities(dalnolinHttp.response.Body);
+		if(dalnolinHttp.response.StatusCode == 200)
+		  this.userStorage.SaveAbilities(dalnolinHttp.response.Body);
     
 		yield return dalnolinHttp.Get(paramaters.ApiUrl + "/shop/items");
-    this.userStorage.SaveShopItems(dalnolinHttp.response.Body);
+    if(dalnolinHttp.response.StatusCode == 200)
+      this.userStorage.SaveShopItems(dalnolinHttp.response.Body);
     
 		yield return dalnolinHttp.Get(paramaters.ApiUrl + "/shop/abilities");
-		this.userStorage.SaveShopAbilities(dalnolinHttp.response.Body);
+		if(dalnolinHttp.response.StatusCode == 200)
+		  this.userStorage.SaveShopAbilities(dalnolinHttp.response.Body);
     
 		yield return dalnolinHttp.Get(paramaters.ApiUrl + "/shop/arks");
-    this.userStorage.SaveShopArks(dalnolinHttp.response.Body);
+    if(dalnolinHttp.response.StatusCode == 200)
+      this.userStorage.SaveShopArks(dalnolinHttp.response.Body);
 
     yield return dalnolinHttp.Get(paramaters.ApiUrl + "/clans");
-    this.userStorage.SaveClans(dalnolinHttp.response.Body);
+    if(dalnolinHttp.response.StatusCode == 200)
+      this.userStorage.SaveClans(dalnolinHttp.response.Body);
 
     yield return dalnolinHttp.Get(paramaters.ApiUrl + "/utils/prices");
-    this.userStorage.SavePrices(dalnolinHttp.response.Body);
+    if(dalnolinHttp.response.StatusCode == 200)
+      this.userStorage.SavePrices(dalnolinHttp.response.Body);
     
     if(this.IsLogged()) {
       yield return dalnolinHttp.Get(paramaters.ApiUrl + "/users");
@@ -85,16 +94,23 @@ public class TapToStart : MonoBehaviour {
         }
 
         yield return dalnolinHttp.Get(paramaters.ApiUrl + "/clans");
-        this.userStorage.SaveClans(dalnolinHttp.response.Body);
+        if(dalnolinHttp.response.StatusCode == 200)
+          this.userStorage.SaveClans(dalnolinHttp.response.Body);
       }
 			
       yield return dalnolinHttp.Get(paramaters.ApiUrl + "/notifications");
-      this.userStorage.SaveNotifications(dalnolinHttp.response.Body);
+      if(dalnolinHttp.response.StatusCode == 200)
+        this.userStorage.SaveNotifications(dalnolinHttp.response.Body);
     }
 		
 		this.taptostart.text = this.tapToStartText;
 
     yield return dalnolinHttp.Get(paramaters.ApiUrl + "/utils/version");
+    if(dalnolinHttp.response.StatusCode != 200) {
+      PopupConfirm.Show(i18n.__("Error"), i18n.__("InternalError"));
+      this.taptostart.text = i18n.__("Error").ToUpper();
+      yield break;
+    }
     JToken version = JToken.Parse(dalnolinHttp.response.Body);
 
     int apiMajor = (int) version["major"];

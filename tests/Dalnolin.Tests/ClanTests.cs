@@ -160,6 +160,28 @@ namespace Dalnolin.Tests
         }
 
         [Fact]
+        public void AFailedRefreshAfterLeavingKeepsTheStoredClans()
+        {
+            using var play = new Play();
+            string creator = Hero(play, "otto");
+            string clan = Clan(play, creator, "Wolves");
+            string member = Hero(play, "pilar");
+            play.Api("POST", "/clans/" + clan + "/request", new { }, member);
+            play.Api("POST", "/clans/user/" + (string)play.Api("GET", "/users", null, member).body["id"] + "/accept", new { }, creator);
+            Enter(play, member);
+
+            // The leave request is out before the list is fetched again, from a path the server doesn't serve.
+            play.Do("tap ButtonLiveClan");
+            Commands.Run("click Confirm_PopUp/Confirm_Popup/Button_Confirm", false);
+            System.Environment.SetEnvironmentVariable("DALNOLIN_API_URL", play.Url + "/gone");
+            Host.Settle(false);
+            System.Environment.SetEnvironmentVariable("DALNOLIN_API_URL", play.Url);
+            Assert.True(Popup(play, "LeaveClanOK"));
+            Assert.False(play.Said("log exception"));
+            Assert.Equal("Wolves", new Dalnolin.Utils.UserStorage().RetrieveClans().Single().name);
+        }
+
+        [Fact]
         public void BackStepsAsSetBackSetsThem()
         {
             using var play = new Play();

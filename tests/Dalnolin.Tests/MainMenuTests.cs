@@ -77,6 +77,26 @@ namespace Dalnolin.Tests
         }
 
         [Fact]
+        public void FailingRefreshesKeepTheStoredUserShopAndNotifications()
+        {
+            using var play = new Play();
+            play.SignIn(Heroes(play, "nora").token);
+            play.Open("TapToStart");
+            System.Environment.SetEnvironmentVariable("DALNOLIN_API_URL", play.Url + "/gone");
+            play.Do("tap GotoLogin");
+            System.Environment.SetEnvironmentVariable("DALNOLIN_API_URL", play.Url);
+            var storage = new Dalnolin.Utils.UserStorage();
+            Assert.NotEmpty(storage.RetrieveShopItems());
+            Assert.NotEmpty(storage.RetrieveShopAbilities());
+            // The menu refreshes the notifications from the path it read at its start.
+            play.Do("tap ToogleNotifications").Do("click NotificationsGrid/NotificationPrefab(Clone)");
+            Assert.True(At("Notifications").activeSelf);
+            Assert.Equal(1, At("NotificationsGrid").transform.childCount);
+            play.Open("MainMenu");
+            Assert.Equal("nora (Aspirant)", play.Text("Username"));
+        }
+
+        [Fact]
         public void OneHeroGetsOneAddTileThatOpensSelectClass()
         {
             using var play = new Play();

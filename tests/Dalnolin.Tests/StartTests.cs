@@ -26,5 +26,18 @@ namespace Dalnolin.Tests
             play.Open("TapToStart");
             Assert.Equal("SelectClass", play.Scene);
         }
+
+        [Fact]
+        public void AServerErrorAtStartIsShownAndKeepsTheStoredCatalogue()
+        {
+            using var play = new Play();
+            play.Open("TapToStart");
+            string classes = UnityEngine.PlayerPrefs.GetString("Classes");
+            System.Environment.SetEnvironmentVariable("DALNOLIN_API_URL", play.Url + "/gone");
+            play.Open("TapToStart");
+            Assert.True(play.Said("Text_Popup: " + Mgl.I18n.Instance.__("InternalError")));
+            Assert.Equal("ERROR", play.Text("taptostart"));
+            Assert.Equal(classes, UnityEngine.PlayerPrefs.GetString("Classes"));
+        }
     }
 }

@@ -362,7 +362,10 @@ namespace Dalnolin.Utils
 
         public Notification[] RetrieveNotifications()
         {
-            // Requires SaveNotifications to have stored a JSON array before this call.
+            // Null while nothing is stored (as PrintNotifications expects); otherwise the stored
+            // text must be a JSON array.
+            if (PlayerPrefs.GetString("Notifications") == "")
+                return null;
             JArray notifications = JArray.Parse(PlayerPrefs.GetString("Notifications"));
 
             return GameUtils.GetNotificationsFromJson(notifications);
