@@ -101,7 +101,10 @@ public class Abilities : MonoBehaviour
         // Clicks the first new tile so the detail card and equip button are bound to an ability when
         // the screen opens. The old tiles stay children until the end of the frame, so the new ones
         // start after them; an empty filtered grid has no tile to click.
-        if (grid.transform.childCount > oldTiles) grid.transform.GetChild(oldTiles).GetComponent<Button>().onClick.Invoke();
+        if (grid.transform.childCount > oldTiles)
+        {
+            grid.transform.GetChild(oldTiles).GetComponent<Button>().onClick.Invoke();
+        }
     }
 
     private int CountInOtherCharacters(Ability ability) {
