@@ -25,6 +25,17 @@ namespace Dalnolin.Tests
             play.Open("TapToStart").Open("Clans");
         }
 
+        /// <summary>A clan, Wolves, whose creator has accepted a member; gives both tokens.</summary>
+        private static (string creator, string member) Members(Play play, string creatorName, string memberName)
+        {
+            string creator = Hero(play, creatorName);
+            string clan = Clan(play, creator, "Wolves");
+            string member = Hero(play, memberName);
+            play.Api("POST", "/clans/" + clan + "/request", new { }, member);
+            play.Api("POST", "/clans/user/" + (string)play.Api("GET", "/users", null, member).body["id"] + "/accept", new { }, creator);
+            return (creator, member);
+        }
+
         private static bool Popup(Play play, string key) => play.Said("Text_Popup: " + Mgl.I18n.Instance.__(key));
 
         private static float Panel(string name) => GameObject.Find(name).GetComponent<RectTransform>().anchoredPosition.x;
@@ -137,11 +148,7 @@ namespace Dalnolin.Tests
         public void AMemberLeavesAfterConfirmingButTheCreatorCannot()
         {
             using var play = new Play();
-            string creator = Hero(play, "ivan");
-            string clan = Clan(play, creator, "Wolves");
-            string member = Hero(play, "jana");
-            play.Api("POST", "/clans/" + clan + "/request", new { }, member);
-            play.Api("POST", "/clans/user/" + (string)play.Api("GET", "/users", null, member).body["id"] + "/accept", new { }, creator);
+            var (creator, member) = Members(play, "ivan", "jana");
             Enter(play, member);
             Assert.False(GameObject.Find("ShowRequestsButton").activeSelf);
 
@@ -163,11 +170,7 @@ namespace Dalnolin.Tests
         public void AFailedRefreshAfterLeavingKeepsTheStoredClans()
         {
             using var play = new Play();
-            string creator = Hero(play, "otto");
-            string clan = Clan(play, creator, "Wolves");
-            string member = Hero(play, "pilar");
-            play.Api("POST", "/clans/" + clan + "/request", new { }, member);
-            play.Api("POST", "/clans/user/" + (string)play.Api("GET", "/users", null, member).body["id"] + "/accept", new { }, creator);
+            var (_, member) = Members(play, "otto", "pilar");
             Enter(play, member);
 
             // The leave request is out before the list is fetched again, from a path the server doesn't serve.

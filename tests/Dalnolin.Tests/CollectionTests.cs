@@ -14,15 +14,23 @@ namespace Dalnolin.Tests
 
         static string[] Ids(JToken list) => list.Select(x => (string)x["id"]).ToArray();
 
-        /// <summary>Two heroes, Second the default wearing the iron sword; First is picked in the menu
-        /// while the server refuses the switch, so First is shown and Second stays the stored default.</summary>
-        static string PickTheOtherHero(Play play, string name)
+        /// <summary>An account with two heroes, First and Second. Bought before the heroes: the second
+        /// hero takes the second copies of Gust and Ward.</summary>
+        static string TwoHeroes(Play play, string name)
         {
             string token = play.Account(name);
             foreach (string id in new[] { "gust", "gust", "ward", "ward", "jolt", "sand-fang" })
                 play.Api("POST", "/shop/abilities/ab-" + id + "/buy", new { }, token);
             Collector.Hero(play, token, "First");
             Collector.Hero(play, token, "Second");
+            return token;
+        }
+
+        /// <summary>Two heroes, Second the default wearing the iron sword; First is picked in the menu
+        /// while the server refuses the switch, so First is shown and Second stays the stored default.</summary>
+        static string PickTheOtherHero(Play play, string name)
+        {
+            string token = TwoHeroes(play, name);
             play.Api("POST", "/shop/items/it-iron-sword/buy", new { }, token);
             string second = (string)Collector.User(play, token)["characters"][1]["id"];
             play.Api("PUT", "/characters/" + second, new { items = new[] { "it-iron-sword" } }, token);
@@ -137,12 +145,7 @@ namespace Dalnolin.Tests
         public void AHeroTileSwitchesTheHeroAndCountsOnlyTheOthersCopies()
         {
             using var play = new Play();
-            // Bought before the heroes: the second hero takes the second copies of Gust and Ward.
-            string token = play.Account("switcher");
-            foreach (string id in new[] { "gust", "gust", "ward", "ward", "jolt", "sand-fang" })
-                play.Api("POST", "/shop/abilities/ab-" + id + "/buy", new { }, token);
-            Collector.Hero(play, token, "First");
-            Collector.Hero(play, token, "Second");
+            string token = TwoHeroes(play, "switcher");
             play.SignIn(token);
             play.Open("TapToStart").Do("tap GotoLogin").Do("tap GoToAbilities").Do("click Grid/1");
             Assert.Equal("SECOND / IZARIAN", play.Text("Equipped_Abilities/Border/Hero Name"));
