@@ -295,7 +295,7 @@ public class Abilities : MonoBehaviour
             if (equippedAbilities.Contains(ability))
             {
                 equippedAbilities.Remove(ability);
-                ((Text)abilityEquipButton.transform.GetChild(0).GetComponent<Text>()).text = i18n.__("Equip").ToUpper();
+                abilityEquipButton.transform.GetChild(0).GetComponent<Text>().text = i18n.__("Equip").ToUpper();
             }
             else
             {
@@ -340,7 +340,7 @@ public class Abilities : MonoBehaviour
                 {
                     equippedAbilities.Add(ability);
                     totalCostText.text = i18n.__("TotalCost") + ": " + (costSum + ability.cost) + "/" + maxCost;
-                    ((Text)abilityEquipButton.transform.GetChild(0).GetComponent<Text>()).text = i18n.__("Unequip").ToUpper();
+                    abilityEquipButton.transform.GetChild(0).GetComponent<Text>().text = i18n.__("Unequip").ToUpper();
                 }
             }
 
@@ -360,14 +360,14 @@ public class Abilities : MonoBehaviour
         
         if (equippedAbilities.Contains(ability))
         {
-            ((Text)abilityEquipButton.transform.GetChild(0).GetComponent<Text>()).text = i18n.__("Unequip").ToUpper();
+            abilityEquipButton.transform.GetChild(0).GetComponent<Text>().text = i18n.__("Unequip").ToUpper();
         }
         else
         {
-            ((Text)abilityEquipButton.transform.GetChild(0).GetComponent<Text>()).text = i18n.__("Equip").ToUpper();
+            abilityEquipButton.transform.GetChild(0).GetComponent<Text>().text = i18n.__("Equip").ToUpper();
         }
 
-        ((Text)abilitySellButton.transform.Find("Text").GetComponent<Text>()).text = i18n.__("Sell").ToUpper();
+        abilitySellButton.transform.Find("Text").GetComponent<Text>().text = i18n.__("Sell").ToUpper();
         abilitySellButton.onClick.RemoveAllListeners();
         // Rarity 0 abilities cannot be sold. The button is disabled and given no listener.
         if (ability.rarity == 0 )

@@ -98,7 +98,7 @@ public class Clans : MonoBehaviour
         GameObject.Find("Class_Active").GetComponent<Text>().text = i18n.__("Class") + ": " + this.GetClassName(member.character.classId, true);
         GameObject.Find("Rank_Active").GetComponent<Text>().text = i18n.__("Rank") + ": " + i18n.__(member.elo.rank);
         GameObject.Find("Level_Active").GetComponent<Text>().text = i18n.__("Level") + ": " + member.character.exp.level;
-        Animator animator = GameObject.Find("Hero").GetComponent<Animator>() as Animator;
+        Animator animator = GameObject.Find("Hero").GetComponent<Animator>();
         // The animator path uses the untranslated class name; the translated one would point at a
         // folder that does not exist. An unknown classId resolves to the translated "Common".
         RuntimeAnimatorController runtimeAnimator = Resources.Load<RuntimeAnimatorController>("Animations/" + this.GetClassName(member.character.classId, false) + "/" + member.character.skin + "/Controller");

@@ -723,7 +723,7 @@ public class Game : MonoBehaviour
         EnemyCardDeck.SetActive(false);
         CardDeck.SetActive(false);
         Vector3 originalScale = playerObject.transform.localScale;
-        Vector3 targetScale = new Vector3(playerObject.transform.localScale.x * scale, playerObject.transform.localScale.y * scale, playerObject.transform.localScale.z); ;
+        Vector3 targetScale = new Vector3(playerObject.transform.localScale.x * scale, playerObject.transform.localScale.y * scale, playerObject.transform.localScale.z);
         // Zoom in by Lerp until the scale matches the target. Unity's Vector3 equality is
         // approximate, so the loop ends.
         while (true)

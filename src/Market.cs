@@ -305,7 +305,7 @@ public class Market : MonoBehaviour
 
     public void LoadAbility(Order order, Vector3 vector) {
 
-        var newItem = (GameObject)Instantiate(Ability, transform.position, Quaternion.identity);
+        var newItem = Instantiate(Ability, transform.position, Quaternion.identity);
 
         // Get ability data
         Ability orderAbility = null;
@@ -363,7 +363,7 @@ public class Market : MonoBehaviour
     }
 
     public void LoadItem(Order order, Vector3 vector){
-        var newItem = (GameObject)Instantiate(Item, transform.position, Quaternion.identity);
+        var newItem = Instantiate(Item, transform.position, Quaternion.identity);
 
         // Get item data
         Item orderItem = null;

@@ -168,8 +168,7 @@ public class Shop : MonoBehaviour {
     bool selected     = true;
 
     foreach(Item item in ItemsArray) {
-      // Instantiate takes the prototype as GameObject, so the cast always succeeds.
-      GameObject panelClassClone = Instantiate (this.ShopItem,  transform.position, Quaternion.identity) as GameObject;
+      GameObject panelClassClone = Instantiate (this.ShopItem,  transform.position, Quaternion.identity);
       if(selected) {
         Shop.selectedId = item.id;
         this.ShowItemDetails(item);
@@ -219,7 +218,7 @@ public class Shop : MonoBehaviour {
     bool selected = true;
 
     foreach(Ability ability in AbilitiesArray) {
-      GameObject panelClassClone = Instantiate (this.ShopAbility,  transform.position, Quaternion.identity) as GameObject;
+      GameObject panelClassClone = Instantiate (this.ShopAbility,  transform.position, Quaternion.identity);
       // Only the details card is filled here; ability tiles have no "Active" marker to switch.
       if(selected) {
         Shop.selectedId = ability.id;
@@ -245,7 +244,7 @@ public class Shop : MonoBehaviour {
   public void LoadArks() {
     Vector3 arkScale = new Vector3(1, 1, 1);
     foreach (Ark ark in ArksArray) {
-      GameObject panelClassClone = Instantiate (this.ShopArk,  transform.position, Quaternion.identity) as GameObject;
+      GameObject panelClassClone = Instantiate (this.ShopArk,  transform.position, Quaternion.identity);
 
       // Arks have no details panel; a click goes straight to the purchase confirmation.
       var turn = new UnityEngine.Events.UnityAction(() =>

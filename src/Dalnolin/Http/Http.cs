@@ -135,8 +135,8 @@ namespace Dalnolin.Http {
             // A null body makes GetBytes throw before anything is sent, so pass "" for an empty
             // body.
             byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(bodyJsonString);
-            webRequest.uploadHandler = (UploadHandler)new UploadHandlerRaw(bodyRaw);
-            webRequest.downloadHandler = (DownloadHandler)new DownloadHandlerBuffer();
+            webRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
+            webRequest.downloadHandler = new DownloadHandlerBuffer();
             // Set before SetHeaders, so a "Content-Type" entry in headers overrides this JSON
             // default.
             webRequest.SetRequestHeader("Content-Type", "application/json");
@@ -165,8 +165,8 @@ namespace Dalnolin.Http {
             // Content-Type and no chunking.
             using var webRequest = new UnityWebRequest(url, "PUT");
             byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(bodyJsonString);
-            webRequest.uploadHandler = (UploadHandler)new UploadHandlerRaw(bodyRaw);
-            webRequest.downloadHandler = (DownloadHandler)new DownloadHandlerBuffer();
+            webRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
+            webRequest.downloadHandler = new DownloadHandlerBuffer();
             webRequest.SetRequestHeader("Content-Type", "application/json");
             SetHeaders(headers, webRequest);
             webRequest.chunkedTransfer = false;
