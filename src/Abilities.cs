@@ -156,7 +156,7 @@ public class Abilities : MonoBehaviour
                 continue;   
             }
             GameObject icon = Instantiate(PanelItem, transform.position, Quaternion.identity);
-            UnityEngine.Events.UnityAction onClickAction2 = () =>
+            UnityEngine.Events.UnityAction onClickAction = () =>
             {
                 // An equip or unequip sets LoadDetails to false before rebuilding. The first tile
                 // then resets it instead of taking over the card.
@@ -180,15 +180,15 @@ public class Abilities : MonoBehaviour
                     LoadDetails = true;
                 }
             }
-            icon.GetComponent<Button>().onClick.AddListener(onClickAction2);
+            icon.GetComponent<Button>().onClick.AddListener(onClickAction);
 
             Sprite sprite = Resources.Load<Sprite>("Images/Card/Abilities/" + ability.type);
 
-            int bgTransparency = 0;
+            int currentCharacterAmount = 0;
             // Copies left for this hero: owned copies minus copies held by other heroes. With 3
-            // owned and 2 held elsewhere, 1 is left; zero greys the tile. bgTransparency is still
-            // 0 here, so it does not affect this test.
-            bool tooLittle = (abilityCount[ability] - (otherCharAbilities[ability] + bgTransparency)) == 0;
+            // owned and 2 held elsewhere, 1 is left; zero greys the tile. currentCharacterAmount is
+            // still 0 here, so it does not affect this test.
+            bool tooLittle = (abilityCount[ability] - (otherCharAbilities[ability] + currentCharacterAmount)) == 0;
             bool noLevel = ability.requiredLevel > character.exp.level;
             bool differentClass = ability.characterClassId != null && ability.characterClassId != character.classId;
             if(equippedAbilities.Contains(ability) || tooLittle || noLevel || differentClass) {
@@ -200,7 +200,7 @@ public class Abilities : MonoBehaviour
                 icon.transform.Find("Skill").Find("Number").GetComponent<Text>().color = Color.grey;
                 // Setting this to 1 makes the badge below subtract the copy equipped on this hero.
                 // With 3 owned, 1 held elsewhere and this one equipped, the badge reads "1/3".
-                bgTransparency = equippedAbilities.Contains(ability) ? 1 : 0;
+                currentCharacterAmount = equippedAbilities.Contains(ability) ? 1 : 0;
             }
 
             icon.transform.Find("Image").GetComponent<Image>().sprite = sprite;
@@ -212,7 +212,7 @@ public class Abilities : MonoBehaviour
             if (abilityCount[ability] > 1)
             {
                 icon.transform.Find("Badge").gameObject.SetActive(true);
-                icon.transform.Find("Badge").Find("Number").GetComponent<Text>().text = abilityCount[ability] - (otherCharAbilities[ability] + bgTransparency) + "/" + abilityCount[ability];
+                icon.transform.Find("Badge").Find("Number").GetComponent<Text>().text = abilityCount[ability] - (otherCharAbilities[ability] + currentCharacterAmount) + "/" + abilityCount[ability];
             }
 
             icon.transform.SetParent(grid.transform);
@@ -234,7 +234,7 @@ public class Abilities : MonoBehaviour
         foreach (Ability ability in equippedAbilities)
         {
             GameObject icon = Instantiate(PanelItem, transform.position, Quaternion.identity);
-            UnityEngine.Events.UnityAction onClickAction2 = () =>
+            UnityEngine.Events.UnityAction onClickAction = () =>
             {
                 if(LoadDetails) {
                     ShowDetails(ability);
@@ -243,7 +243,7 @@ public class Abilities : MonoBehaviour
                     LoadDetails = true;
                 }
             };
-            icon.GetComponent<Button>().onClick.AddListener(onClickAction2);
+            icon.GetComponent<Button>().onClick.AddListener(onClickAction);
 
             Sprite sprite = Resources.Load<Sprite>("Images/Card/Abilities/" + ability.type);
 
@@ -465,13 +465,13 @@ public class Abilities : MonoBehaviour
         Text description = popup.transform.Find("Container").Find("Description").GetComponent<Text>();
         description.text = i18n.__("Sell") + " \"" + i18n.__(abilityName) + "\" " + i18n.__("for") + " " + sellPrice + " " + i18n.__("gold") + ".";
 
-        // This is the sell popup's confirm button. Its listeners are cleared first so a previous
-        // ability's sell action does not fire as well.
-        Button button_equip = popup.transform.Find("Container").Find("Button_Confirm").GetComponent<Button>();
+        // The confirm button's listeners are cleared first so a previous ability's sell action does
+        // not fire as well.
+        Button button_confirm = popup.transform.Find("Container").Find("Button_Confirm").GetComponent<Button>();
         Text sellButtonText = popup.transform.Find("Container").Find("Button_Confirm").Find("Text").GetComponent<Text>();
         sellButtonText.text = i18n.__("Sell").ToUpper();
-        button_equip.onClick.RemoveAllListeners();
-        button_equip.onClick.AddListener(() => {
+        button_confirm.onClick.RemoveAllListeners();
+        button_confirm.onClick.AddListener(() => {
             sellButtonText.text = "...";
             StartCoroutine(CallSell(ability));
             RectTransform popup_transform = popup.GetComponent<RectTransform>();
@@ -605,14 +605,14 @@ public class Abilities : MonoBehaviour
             Destroy(child.gameObject);
         }
 
-        foreach (var userInfo in allUserInfo.characters)
+        foreach (var character in allUserInfo.characters)
         {
-            if (allUserInfo.characterId.Equals(userInfo.id))
+            if (allUserInfo.characterId.Equals(character.id))
             {
                 GameObject icon = Instantiate(SelectedHero, transform.position, Quaternion.identity);
-                Sprite sprite = Resources.Load<Sprite>("Images/Classes/" + ClassUtils.GetClassName(userInfo.classId)+"_Hexagon");
+                Sprite sprite = Resources.Load<Sprite>("Images/Classes/" + ClassUtils.GetClassName(character.classId)+"_Hexagon");
                 icon.transform.GetChild(0).GetComponent<Image>().sprite = sprite;
-                icon.transform.GetChild(1).GetChild(0).GetComponent<Text>().text = i18n.__("L") + ". " + userInfo.exp.level;
+                icon.transform.GetChild(1).GetChild(0).GetComponent<Text>().text = i18n.__("L") + ". " + character.exp.level;
 
                 icon.transform.SetParent(Grid.transform);
                 icon.transform.localScale = objectScale;
@@ -620,7 +620,7 @@ public class Abilities : MonoBehaviour
             else
             {
                 GameObject icon = Instantiate(MyHero, transform.position, Quaternion.identity);
-                UnityEngine.Events.UnityAction onClickAction2 = () =>
+                UnityEngine.Events.UnityAction onClickAction = () =>
                 {
                     // Switching heroes needs a full loadout of eight, because that is when the
                     // current hero's abilities are sent to the server.
@@ -630,15 +630,15 @@ public class Abilities : MonoBehaviour
                     }
                     // The id is set before LoadData so the screen reloads for the chosen hero.
                     // SetDefaultCharacter then makes that hero the default.
-                    CharacterIDHolder.id = userInfo.id;
+                    CharacterIDHolder.id = character.id;
                     LoadData();
-                    StartCoroutine(SetDefaultCharacter(userInfo.id));
+                    StartCoroutine(SetDefaultCharacter(character.id));
                 };
-                icon.GetComponent<Button>().onClick.AddListener(onClickAction2);
+                icon.GetComponent<Button>().onClick.AddListener(onClickAction);
 
-                Sprite sprite = Resources.Load<Sprite>("Images/Classes/" + ClassUtils.GetClassName(userInfo.classId)+"_Hexagon");
+                Sprite sprite = Resources.Load<Sprite>("Images/Classes/" + ClassUtils.GetClassName(character.classId)+"_Hexagon");
                 icon.transform.GetChild(0).GetComponent<Image>().sprite = sprite;
-                icon.transform.GetChild(1).GetChild(0).GetComponent<Text>().text = i18n.__("L") + ". " + userInfo.exp.level;
+                icon.transform.GetChild(1).GetChild(0).GetComponent<Text>().text = i18n.__("L") + ". " + character.exp.level;
 
                 icon.transform.SetParent(Grid.transform);
                 icon.transform.localScale = objectScale;
@@ -654,11 +654,11 @@ public class Abilities : MonoBehaviour
         for (int heroId = activeHeroes; heroId < totalCharacters; heroId++)
         {
             GameObject icon = Instantiate(AddHero, transform.position, Quaternion.identity);
-            UnityEngine.Events.UnityAction onClickAction2 = () =>
+            UnityEngine.Events.UnityAction onClickAction = () =>
             {
                 SceneManager.LoadScene("SelectClass");
             };
-            icon.GetComponent<Button>().onClick.AddListener(onClickAction2);
+            icon.GetComponent<Button>().onClick.AddListener(onClickAction);
             icon.transform.SetParent(Grid.transform);
             icon.transform.localScale = objectScale;
         }

@@ -232,10 +232,10 @@ public class Items : MonoBehaviour {
                     itemSprite = Resources.Load<Sprite>("Items/Artifacts/" + item.name + "/On");
                 }
 
-                int otherChar = 0;
+                int currentCharacterAmount = 0;
                 if(this.equippedItems.ContainsKey(item.type) && this.equippedItems[item.type].id == item.id){
                     panelClassClone.transform.Find("Selected").gameObject.SetActive(true);
-                    otherChar = 1;
+                    currentCharacterAmount = 1;
                 }
                 else{
                     panelClassClone.transform.Find("Selected").gameObject.SetActive(false);
@@ -247,10 +247,10 @@ public class Items : MonoBehaviour {
                 if(this.itemCount[item.id] > 1){
                     //Mostra a quantidade dessa imagem
                     panelClassClone.transform.Find("Badge").gameObject.SetActive(true);
-                    // otherChar adds the copy equipped on this character to the copies used
-                    // elsewhere. Example: 3 owned, 1 on another character, 1 equipped here shows
-                    // "1/3".
-                    int usedThis = this.otherCharItems[item] + otherChar;
+                    // currentCharacterAmount adds the copy equipped on this character to the copies
+                    // used elsewhere. Example: 3 owned, 1 on another character, 1 equipped here
+                    // shows "1/3".
+                    int usedThis = this.otherCharItems[item] + currentCharacterAmount;
                     panelClassClone.transform.Find("Badge").Find("Number").GetComponent<Text>().text = (this.itemCount[item.id] - usedThis) + "/" + this.itemCount[item.id];
                 }
 
@@ -338,14 +338,14 @@ public class Items : MonoBehaviour {
             // Unequipping a weapon skips the server save, so the character is never saved without
             // a weapon; the save happens when the next weapon is equipped. GoBack and
             // canChangeSection block leaving the screen while no weapon is equipped.
-            bool runSort = true;
+            bool saveItems = true;
 
             // Copies of this item id that are not equipped on another character. Example: 3 owned
             // with 2 on other characters leaves 1, so it can still be equipped here; 0 shows the
             // alert.
-            var alreadyUsed = itemCount[item.id] - this.otherCharItems[item];
+            var available = itemCount[item.id] - this.otherCharItems[item];
 
-            if(alreadyUsed < 1){
+            if(available < 1){
             //User will not remove from other char
                 PopupConfirm.Show(this.i18n.__("Alert"), i18n.__("ItemUsedInOtherChar"));
                 return;
@@ -353,7 +353,7 @@ public class Items : MonoBehaviour {
             else if (this.equippedItems.ContainsKey(item.type) && (this.equippedItems[item.type].id == item.id)){
                 this.equippedItems.Remove(item.type);
                 equipButton.transform.GetChild(0).GetComponent<Text>().text = i18n.__("Equip").ToUpper();
-                if(item.type == "WEAPON"){ runSort = false; } //Wait for user to select another weapon
+                if(item.type == "WEAPON"){ saveItems = false; } //Wait for user to select another weapon
             } else {
                 if(item.characterClassId != null && item.characterClassId != this.character.classId){
                     PopupConfirm.Show(this.i18n.__("Alert"), i18n.__("ItemIncompatible") + ".");
@@ -369,7 +369,7 @@ public class Items : MonoBehaviour {
                 equipButton.transform.GetChild(0).GetComponent<Text>().text = i18n.__("Unequip").ToUpper();
             }
 
-            if(runSort){
+            if(saveItems){
                 this.StartCoroutine(this.NotifyNewItems());
             }
             // The rebuild below would otherwise select the first grid item and overwrite the
@@ -443,9 +443,9 @@ public class Items : MonoBehaviour {
         equipButton.onClick.RemoveAllListeners();
         equipButton.onClick.AddListener(() => {
             // Same availability rule as ShowDetails: copies not equipped on another character.
-            var alreadyUsed = itemCount[item.id] - this.otherCharItems[item];
+            var available = itemCount[item.id] - this.otherCharItems[item];
 
-            if(alreadyUsed < 1){
+            if(available < 1){
             //User will not remove from other char
                 PopupConfirm.Show(this.i18n.__("Alert"), i18n.__("ItemUsedInOtherChar"));
                 return;
@@ -574,7 +574,7 @@ public class Items : MonoBehaviour {
     {
         bool itemIsEquiped = false;
         bool itemEquipedOnCurrentChar = false;
-        int isEquippedOverall = 0;
+        int currentCharacterAmount = 0;
         UserStorage service = new UserStorage();
         this.user = service.RetrieveUserInfo();
         foreach(var character in this.user.characters)
@@ -587,7 +587,7 @@ public class Items : MonoBehaviour {
                     if (character.id == this.character.id)
                     {
                         itemEquipedOnCurrentChar = true;
-                        isEquippedOverall = 1;
+                        currentCharacterAmount = 1;
                     }
                 }
             }
@@ -598,7 +598,7 @@ public class Items : MonoBehaviour {
             // Selling is refused when every copy is equipped somewhere. Example: 2 owned, 1 on
             // another character and 1 here gives 2 <= 2, so it is blocked; with 3 owned one is
             // free.
-            if(itemCount[item.id] <= (this.otherCharItems[item] + isEquippedOverall))
+            if(itemCount[item.id] <= (this.otherCharItems[item] + currentCharacterAmount))
             {
                 if (itemEquipedOnCurrentChar)
                 {
@@ -634,12 +634,12 @@ public class Items : MonoBehaviour {
         popupTitle.text = this.i18n.__("SellItemTitle").ToUpper();
         var popupText = popup.transform.Find("Container").Find("Description").GetComponent<Text>();
         popupText.text = this.i18n.__("Sell") + " \"" + this.i18n.__(itemName) + "\" " + this.i18n.__("for") + " " + sellAmount + " " + this.i18n.__("gold") + ".";
-        var closeButton = popup.transform.Find("Container").Find("Button_Confirm").GetComponent<Button>();
+        var confirmButton = popup.transform.Find("Container").Find("Button_Confirm").GetComponent<Button>();
         var sellButtonText = popup.transform.Find("Container").Find("Button_Confirm").Find("Text").GetComponent<Text>();
         sellButtonText.text = this.i18n.__("Sell").ToUpper();
         // Listeners are replaced so an earlier item's sale is not triggered again.
-        closeButton.onClick.RemoveAllListeners();
-        closeButton.onClick.AddListener(() => 
+        confirmButton.onClick.RemoveAllListeners();
+        confirmButton.onClick.AddListener(() => 
             {
                 // The label shows "..." while the request runs.
                 sellButtonText.text = "...";
@@ -672,9 +672,9 @@ public class Items : MonoBehaviour {
             // the server.
             yield return RefreshUser();
             var goldRecived = this.i18n.__("GoldRecived");
-            string userGold = "" + item.sellPrice;
+            string sellPrice = "" + item.sellPrice;
             // "%0" in the localized text is replaced with the sale price.
-            goldRecived = Regex.Replace(goldRecived, "%0", userGold);
+            goldRecived = Regex.Replace(goldRecived, "%0", sellPrice);
             PopupConfirm.Show(this.i18n.__("Success"), i18n.__("SellComplete") + ".\n\n" + goldRecived + ".");
         }
         else if(dalnolinHttp.response.StatusCode == 403)

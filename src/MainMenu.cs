@@ -412,44 +412,44 @@ public class MainMenu : MonoBehaviour
             GameObject.Destroy(child.gameObject);
         }
 
-        foreach (Dalnolin.Data.Character userInfo in allUserInfo.characters)
+        foreach (Dalnolin.Data.Character character in allUserInfo.characters)
         {
 
             // Only the character whose id matches characterId fills the name, animator, level bar
             // and stat panel. If no character matches, these texts keep their previous values.
-            if (allUserInfo.characterId.Equals(userInfo.id))
+            if (allUserInfo.characterId.Equals(character.id))
             {
-                HeroName.GetComponentInChildren<Text>().text = userInfo.name + " (" + ClassUtils.GetLocalizedClassName(userInfo.classId) + ")";
+                HeroName.GetComponentInChildren<Text>().text = character.name + " (" + ClassUtils.GetLocalizedClassName(character.classId) + ")";
 
                 Animator animationController = HeroAnimator.GetComponent<Animator>();
 
-                animationController.runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Animations/" + ClassUtils.GetClassName(userInfo.classId) + "/" + userInfo.skin + "/Controller");
+                animationController.runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Animations/" + ClassUtils.GetClassName(character.classId) + "/" + character.skin + "/Controller");
 
                 GameObject gridInstance = Instantiate(SelectedHero, transform.position, Quaternion.identity);
 
-                Sprite my_sprite = Resources.Load<Sprite>("Images/Classes/" + ClassUtils.GetClassName(userInfo.classId) + "_Hexagon");
+                Sprite my_sprite = Resources.Load<Sprite>("Images/Classes/" + ClassUtils.GetClassName(character.classId) + "_Hexagon");
 
                 gridInstance.transform.GetChild(0).GetComponent<Image>().sprite = my_sprite;
-                gridInstance.transform.GetChild(1).GetChild(0).GetComponent<Text>().text = i18n.__("L") + ". " + userInfo.exp.level;
+                gridInstance.transform.GetChild(1).GetChild(0).GetComponent<Text>().text = i18n.__("L") + ". " + character.exp.level;
 
                 gridInstance.transform.SetParent(Grid.transform);
                 gridInstance.transform.localScale = buttonScale;
 
-                FillTextLevel.GetComponentInChildren<Text>().text = userInfo.exp.level.ToString();
+                FillTextLevel.GetComponentInChildren<Text>().text = character.exp.level.ToString();
 
-                if (userInfo.exp.current == 0)
+                if (character.exp.current == 0)
                     FillLevel.fillAmount = 0;
                 else
-                    FillLevel.fillAmount = (userInfo.exp.current - userInfo.exp.baseExp) * 100 / (userInfo.exp.current + userInfo.exp.left - userInfo.exp.baseExp) / 100.0f;
+                    FillLevel.fillAmount = (character.exp.current - character.exp.baseExp) * 100 / (character.exp.current + character.exp.left - character.exp.baseExp) / 100.0f;
 
-                HealthBase.GetComponentInChildren<Text>().text = userInfo.life.ToString();
-                EnergyBase.GetComponentInChildren<Text>().text = userInfo.energy.ToString();
+                HealthBase.GetComponentInChildren<Text>().text = character.life.ToString();
+                EnergyBase.GetComponentInChildren<Text>().text = character.energy.ToString();
 
                 int life = 0;
                 int energy = 0;
                 // Item bonuses are summed into the "+" column; the total column is base plus
                 // bonus. An empty item list shows "+0".
-                foreach (Dalnolin.Data.Item i in userInfo.items)
+                foreach (Dalnolin.Data.Item i in character.items)
                 {
                     life = life + i.life;
                     energy = energy + i.energy;
@@ -458,26 +458,26 @@ public class MainMenu : MonoBehaviour
                 HealthPlus.GetComponentInChildren<Text>().text = "+" + life.ToString();
                 EnergyPlus.GetComponentInChildren<Text>().text = "+" + energy.ToString();
 
-                HealthTotal.GetComponentInChildren<Text>().text = "=  " + (userInfo.life + life).ToString();
-                EnergyTotal.GetComponentInChildren<Text>().text = "=  " + (userInfo.energy + energy).ToString();
+                HealthTotal.GetComponentInChildren<Text>().text = "=  " + (character.life + life).ToString();
+                EnergyTotal.GetComponentInChildren<Text>().text = "=  " + (character.energy + energy).ToString();
             }
             else
             {
                 GameObject gridInstance = Instantiate(MyHero, transform.position, Quaternion.identity);
 
-                // The lambda captures this iteration's userInfo, so each tile selects its own
+                // The lambda captures this iteration's character, so each tile selects its own
                 // character.
                 UnityEngine.Events.UnityAction action = () =>
                 {
-                    StartCoroutine(SetDefaultCharacter(userInfo.id));
+                    StartCoroutine(SetDefaultCharacter(character.id));
                 };
 
                 gridInstance.GetComponent<Button>().onClick.AddListener(action);
 
-                Sprite my_sprite = Resources.Load<Sprite>("Images/Classes/" + ClassUtils.GetClassName(userInfo.classId) + "_Hexagon");
+                Sprite my_sprite = Resources.Load<Sprite>("Images/Classes/" + ClassUtils.GetClassName(character.classId) + "_Hexagon");
 
                 gridInstance.transform.GetChild(0).GetComponent<Image>().sprite = my_sprite;
-                gridInstance.transform.GetChild(1).GetChild(0).GetComponent<Text>().text = i18n.__("L") + ". " + userInfo.exp.level;
+                gridInstance.transform.GetChild(1).GetChild(0).GetComponent<Text>().text = i18n.__("L") + ". " + character.exp.level;
                 gridInstance.transform.SetParent(Grid.transform);
                 gridInstance.transform.localScale = buttonScale;
             }
