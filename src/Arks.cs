@@ -103,8 +103,8 @@ public class Arks : MonoBehaviour
     {
         // The panel is hidden by moving it 5000 units off screen rather than deactivating it, so
         // GameObject.Find can still locate it by name.
-        GameObject PanelInfoUser = GameObject.Find("Open_Ark");
-        RectTransform rt = PanelInfoUser.GetComponent<RectTransform>();
+        GameObject openArkPanel = GameObject.Find("Open_Ark");
+        RectTransform rt = openArkPanel.GetComponent<RectTransform>();
         rt.anchoredPosition = new Vector2(5000, 0);
     }
 
@@ -113,8 +113,8 @@ public class Arks : MonoBehaviour
         // The coroutine is started before the panel moves on screen, so the chest animation begins
         // as the panel appears.
         StartCoroutine(PrepareAbilitiesPanel(content.abilities, type));
-        GameObject PanelInfoUser = GameObject.Find("Open_Ark");
-        RectTransform rt = PanelInfoUser.GetComponent<RectTransform>();
+        GameObject openArkPanel = GameObject.Find("Open_Ark");
+        RectTransform rt = openArkPanel.GetComponent<RectTransform>();
         rt.anchoredPosition = new Vector2(0, 0);
     }
 

@@ -311,10 +311,10 @@ public class Clans : MonoBehaviour
             // Only the creator gets a remove button, and never on their own entry.
             if (clan.creator.id.Equals(member.id) == false && clan.creator.id.Equals(this.userInfo.id))
             {
-                UnityEngine.Events.UnityAction action2 = () => {
+                UnityEngine.Events.UnityAction deleteAction = () => {
                     this.ButtonDeleteUserFromClan(member.id);
                 };
-                memberButton.transform.Find("Decline").GetComponent<Button>().onClick.AddListener(action2);
+                memberButton.transform.Find("Decline").GetComponent<Button>().onClick.AddListener(deleteAction);
                 memberButton.transform.Find("Decline").gameObject.SetActive(true);
             }
 

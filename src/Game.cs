@@ -120,7 +120,7 @@ public class Game : MonoBehaviour
     GameObject activeCheckbox;
     GameObject buttonDoTurn;
 
-    GameObject lastEnemyCardPlayed;
+    GameObject lastCardPlayed;
 
     MatchHistory GameResult;
 
@@ -448,11 +448,11 @@ public class Game : MonoBehaviour
 
     void ShowBattleAnimation(string abilityId, bool active, int energy, string enemyAbilityId, bool enemyActive, int enemyEnergy, string firstUserPlayedId)
     {
-        if (lastEnemyCardPlayed != null)
+        if (lastCardPlayed != null)
         {
             Sprite img = Resources.Load<Sprite>("Images/UI/FRAME-NORMAL");
-            lastEnemyCardPlayed.transform.GetChild(1).GetComponent<Image>().sprite = img;
-            lastEnemyCardPlayed.transform.Find("Image Body").GetComponent<Image>().color = new Color32(255, 255, 255, 255);
+            lastCardPlayed.transform.GetChild(1).GetComponent<Image>().sprite = img;
+            lastCardPlayed.transform.Find("Image Body").GetComponent<Image>().color = new Color32(255, 255, 255, 255);
         }
 
         // A pending card animation is undone so the board is reset before the versus view.
@@ -570,7 +570,7 @@ public class Game : MonoBehaviour
             winnerType = firstUserPlayedId == player.userId ? ability.type : enemyAbility.type;
         }
 
-        Animator characterAnimator = EnemyAnimator.GetComponent<Animator>();
+        Animator enemyAnimator = EnemyAnimator.GetComponent<Animator>();
         Animator playerAnimator = PlayerAnimator.GetComponent<Animator>();
 
         Animator enemyDamageAnimator = EnemyEffect.GetComponent<Animator>();
@@ -643,12 +643,12 @@ public class Game : MonoBehaviour
         if (winnerUserId == player.userId)
         {
             StartCoroutine(PlayerAnimation(PlayerObject, playerAnimator, "Attack", null, null, actionToTakeAfterAnimation));
-            StartCoroutine(PlayerAnimation(EnemyObject, characterAnimator, "Damage", winnerType, enemyDamageAnimator, null));
+            StartCoroutine(PlayerAnimation(EnemyObject, enemyAnimator, "Damage", winnerType, enemyDamageAnimator, null));
         }
         else
         {
             StartCoroutine(PlayerAnimation(PlayerObject, playerAnimator, "Damage", winnerType, playerDamageAnimator));
-            StartCoroutine(PlayerAnimation(EnemyObject, characterAnimator, "Attack", null, null, actionToTakeAfterAnimation));
+            StartCoroutine(PlayerAnimation(EnemyObject, enemyAnimator, "Attack", null, null, actionToTakeAfterAnimation));
         }
     }
 
@@ -892,9 +892,9 @@ public class Game : MonoBehaviour
                     // The id passed on is the side that moved first in the old state: the opponent
                     // if the old turn was the player's, otherwise the player. ShowBattleAnimation
                     // uses it only to break ties.
-                    string winnerUserId = GameHolder.game.playerIdTurn == player.userId ? opponentPlayer.userId : player.userId;
+                    string firstUserPlayedId = GameHolder.game.playerIdTurn == player.userId ? opponentPlayer.userId : player.userId;
                     GameHolder.game = game;
-                    ShowBattleAnimation(lastAbilityIdPlayed, mePlayer.active, mePlayer.energy.last, enemyAbilityIdPlayed, opponentPlayer.active, opponentPlayer.energy.last, winnerUserId);
+                    ShowBattleAnimation(lastAbilityIdPlayed, mePlayer.active, mePlayer.energy.last, enemyAbilityIdPlayed, opponentPlayer.active, opponentPlayer.energy.last, firstUserPlayedId);
                 }
                 else
                 {
@@ -1376,62 +1376,62 @@ public class Game : MonoBehaviour
         // block below highlights our own card instead.
         if (game.lastAbility != null && game.playerIdTurn == player.userId)
         {
-            if (lastEnemyCardPlayed != null)
+            if (lastCardPlayed != null)
             {
                 Sprite img = Resources.Load<Sprite>("Images/UI/FRAME-NORMAL");
-                lastEnemyCardPlayed.transform.GetChild(1).GetComponent<UnityEngine.UI.Image>().sprite = img;
-                lastEnemyCardPlayed.transform.Find("Image Body").GetComponent<Image>().color = new Color32(255, 255, 255, 255);
+                lastCardPlayed.transform.GetChild(1).GetComponent<UnityEngine.UI.Image>().sprite = img;
+                lastCardPlayed.transform.Find("Image Body").GetComponent<Image>().color = new Color32(255, 255, 255, 255);
             }
 
             if (enemyPlayer.abilities[0].id == game.lastAbility)
             {
-                lastEnemyCardPlayed = EnemyCard1;
+                lastCardPlayed = EnemyCard1;
             }
 
             if (enemyPlayer.abilities[1].id == game.lastAbility)
             {
-                lastEnemyCardPlayed = EnemyCard2;
+                lastCardPlayed = EnemyCard2;
             }
 
             if (enemyPlayer.abilities[2].id == game.lastAbility)
             {
-                lastEnemyCardPlayed = EnemyCard3;
+                lastCardPlayed = EnemyCard3;
             }
 
             if (enemyPlayer.abilities[3].id == game.lastAbility)
             {
-                lastEnemyCardPlayed = EnemyCard4;
+                lastCardPlayed = EnemyCard4;
             }
 
         }
 
         if (game.lastAbility != null && game.playerIdTurn == enemyPlayer.userId)
         {
-            if (lastEnemyCardPlayed != null)
+            if (lastCardPlayed != null)
             {
                 Sprite img = Resources.Load<Sprite>("Images/UI/FRAME-NORMAL");
-                lastEnemyCardPlayed.transform.GetChild(1).GetComponent<UnityEngine.UI.Image>().sprite = img;
-                lastEnemyCardPlayed.transform.Find("Image Body").GetComponent<Image>().color = new Color32(255, 255, 255, 255);
+                lastCardPlayed.transform.GetChild(1).GetComponent<UnityEngine.UI.Image>().sprite = img;
+                lastCardPlayed.transform.Find("Image Body").GetComponent<Image>().color = new Color32(255, 255, 255, 255);
             }
 
             if (player.abilities[0].id == game.lastAbility)
             {
-                lastEnemyCardPlayed = Card1;
+                lastCardPlayed = Card1;
             }
 
             if (player.abilities[1].id == game.lastAbility)
             {
-                lastEnemyCardPlayed = Card2;
+                lastCardPlayed = Card2;
             }
 
             if (player.abilities[2].id == game.lastAbility)
             {
-                lastEnemyCardPlayed = Card3;
+                lastCardPlayed = Card3;
             }
 
             if (player.abilities[3].id == game.lastAbility)
             {
-                lastEnemyCardPlayed = Card4;
+                lastCardPlayed = Card4;
             }
 
         }
@@ -1441,11 +1441,11 @@ public class Game : MonoBehaviour
         {
             // Get id of image with frame active
             Sprite img = Resources.Load<Sprite>("Images/UI/FRAME-ACTIVE");
-            // This depends on one of the blocks above having set lastEnemyCardPlayed to a card
+            // This depends on one of the blocks above having set lastCardPlayed to a card
             // that matches lastAbility.
-            lastEnemyCardPlayed.transform.GetChild(1).GetComponent<UnityEngine.UI.Image>().sprite = img;
+            lastCardPlayed.transform.GetChild(1).GetComponent<UnityEngine.UI.Image>().sprite = img;
 
-            lastEnemyCardPlayed.transform.Find("Image Body").GetComponent<Image>().color = new Color32(64, 178, 145, 255);
+            lastCardPlayed.transform.Find("Image Body").GetComponent<Image>().color = new Color32(64, 178, 145, 255);
         }
 
         SetEnergyData();
@@ -1481,14 +1481,13 @@ public class Game : MonoBehaviour
             GameObject.Find("Energy_Text_Slider").GetComponent<Text>().text = i18n.__("Energy").ToUpper() + ": " + currentEnergy + "/" + totalEnergy;
         });
 
-        int currentEnergy2 = GetCurrentEnergy(totalEnergy);
-        GameObject.Find("Energy_Text_Slider").GetComponent<Text>().text = i18n.__("Energy").ToUpper() + ": " + currentEnergy2 + "/" + totalEnergy;
+        GameObject.Find("Energy_Text_Slider").GetComponent<Text>().text = i18n.__("Energy").ToUpper() + ": " + GetCurrentEnergy(totalEnergy) + "/" + totalEnergy;
     }
 
     void SetPocketData()
     {
         PocketItem item = GetPocketItemFromPlayer(player);
-        PocketItem item2 = GetPocketItemFromPlayer(enemyPlayer);
+        PocketItem enemyItem = GetPocketItemFromPlayer(enemyPlayer);
 
         if (item != null)
         {
@@ -1502,16 +1501,16 @@ public class Game : MonoBehaviour
             pocketDamagePassive.text = "+" + item.passive.damage.ToString();
         }
 
-        if (item2 != null)
+        if (enemyItem != null)
         {
-            enemyPocketHealthActive.text = "+" + item2.active.life.ToString();
-            enemyPocketEnergyActive.text = "+" + item2.active.energy.ToString();
-            enemyPocketDamageActive.text = "+" + item2.active.damage.ToString();
-            enemyPocketCostActive.text = item2.active.cost.ToString();
+            enemyPocketHealthActive.text = "+" + enemyItem.active.life.ToString();
+            enemyPocketEnergyActive.text = "+" + enemyItem.active.energy.ToString();
+            enemyPocketDamageActive.text = "+" + enemyItem.active.damage.ToString();
+            enemyPocketCostActive.text = enemyItem.active.cost.ToString();
 
-            enemyPocketHealthPassive.text = "+" + item2.passive.life.ToString();
-            enemyPocketEnergyPassive.text = "+" + item2.passive.energy.ToString();
-            enemyPocketDamagePassive.text = "+" + item2.passive.damage.ToString();
+            enemyPocketHealthPassive.text = "+" + enemyItem.passive.life.ToString();
+            enemyPocketEnergyPassive.text = "+" + enemyItem.passive.energy.ToString();
+            enemyPocketDamagePassive.text = "+" + enemyItem.passive.damage.ToString();
         }
     }
 
@@ -1584,11 +1583,11 @@ public class Game : MonoBehaviour
         Confirm_PopUp.SetActive(true);
         // Old listeners are removed before this one is added, so each confirm sends a single
         // surrender.
-        UnityEngine.Events.UnityAction vo = new UnityEngine.Events.UnityAction(() => StartCoroutine(CallSurrender()));
+        UnityEngine.Events.UnityAction surrender = new UnityEngine.Events.UnityAction(() => StartCoroutine(CallSurrender()));
 
         Confirm_PopUp.transform.Find("Confirm_Popup").Find("Button_Confirm").GetComponent<Button>().onClick.RemoveAllListeners();
 
-        Confirm_PopUp.transform.Find("Confirm_Popup").Find("Button_Confirm").GetComponent<Button>().onClick.AddListener(vo);
+        Confirm_PopUp.transform.Find("Confirm_Popup").Find("Button_Confirm").GetComponent<Button>().onClick.AddListener(surrender);
 
         Confirm_PopUp.transform.Find("Confirm_Popup").Find("Message").GetComponent<Text>().text = i18n.__("SureSurrender");
 

@@ -356,8 +356,8 @@ public class MainMenu : MonoBehaviour
 
         // fragments is held in units of 10^-8 of one displayed coin, and "F8" keeps all eight
         // decimals. Example: 150000000 fragments shows as 1.50000000.
-        double arksHumanReadable = user.fragments / (Math.Pow(10, 8));
-        DalnolinAmount.GetComponent<Text>().text = arksHumanReadable.ToString("F8");
+        double fragmentsHumanReadable = user.fragments / (Math.Pow(10, 8));
+        DalnolinAmount.GetComponent<Text>().text = fragmentsHumanReadable.ToString("F8");
 
         int elo = user.elo.current;
         string prevRank = ELOUtils.GetPreviousRank(elo);

@@ -100,15 +100,15 @@ public class Market : MonoBehaviour
         PanelAbility.SetActive(false);
         PanelItem.SetActive(false);
 
-        DalnolinHttp gameStatusHttp = new DalnolinHttp(new Http(), null);
+        DalnolinHttp dalnolinHttp = new DalnolinHttp(new Http(), null);
         UserStorage = new UserStorage();
         Params paramaters = new Params();
 
-        yield return gameStatusHttp.Get(paramaters.ApiUrl + "/market");
+        yield return dalnolinHttp.Get(paramaters.ApiUrl + "/market");
         // The order list is saved first because SetOrders reads orders from storage, not from the
         // response. It is replaced only on 200, so an error keeps the last orders.
-        if (gameStatusHttp.response.StatusCode == 200)
-            UserStorage.SaveOrders(gameStatusHttp.response.Body);
+        if (dalnolinHttp.response.StatusCode == 200)
+            UserStorage.SaveOrders(dalnolinHttp.response.Body);
         SetOrders();
     }
 
@@ -141,7 +141,7 @@ public class Market : MonoBehaviour
         SetActive.SetActive(true);
 
         ItemTitle.text = i18n.__("MarketOrdersTitle");
-        Vector3 temp = new Vector3(1, 1, 1);
+        Vector3 objectScale = new Vector3(1, 1, 1);
 
         // The first tile loaded after this also opens its details, so the panel always shows the
         // first entry of the rebuilt grid.
@@ -167,10 +167,10 @@ public class Market : MonoBehaviour
 
             switch (order.type) {
                 case "items":
-                    LoadItem(order, temp);
+                    LoadItem(order, objectScale);
                     break;
                 case "abilities":
-                    LoadAbility(order, temp);
+                    LoadAbility(order, objectScale);
                     break;
             }
 
@@ -209,7 +209,7 @@ public class Market : MonoBehaviour
         itemCount = new Dictionary<Item, int>();
 
         ItemTitle.text = i18n.__("MarketUserObjectTitle");
-        Vector3 temp = new Vector3(1, 1, 1);
+        Vector3 objectScale = new Vector3(1, 1, 1);
 
         first = true;
 
@@ -258,7 +258,7 @@ public class Market : MonoBehaviour
 
             qtdOrders++;
 
-            LoadItem(order, temp);
+            LoadItem(order, objectScale);
         }
 
         foreach (Ability ability in User.abilities)
@@ -291,7 +291,7 @@ public class Market : MonoBehaviour
 
             qtdOrders++;
 
-            LoadAbility(order, temp);
+            LoadAbility(order, objectScale);
         }
 
         // Reset afterwards so that later calls to LoadItem or LoadAbility, such as from SetOrders,
@@ -720,13 +720,13 @@ public class Market : MonoBehaviour
         var description = popup.transform.Find("Description").GetComponent<Text>();
         description.text = i18n.__("EquipedSell");
 
-        var deleteButton = popup.transform.Find("Button_Confirm").GetComponent<Button>();
-        var deleteButtonText = popup.transform.Find("Button_Confirm").Find("Text").GetComponent<Text>();
-        deleteButtonText.text = i18n.__("Close");
-        deleteButton.onClick.RemoveAllListeners();
-        deleteButton.onClick.AddListener(() =>
+        var confirmButton = popup.transform.Find("Button_Confirm").GetComponent<Button>();
+        var confirmButtonText = popup.transform.Find("Button_Confirm").Find("Text").GetComponent<Text>();
+        confirmButtonText.text = i18n.__("Close");
+        confirmButton.onClick.RemoveAllListeners();
+        confirmButton.onClick.AddListener(() =>
         {
-            deleteButtonText.text = "...";
+            confirmButtonText.text = "...";
 
             var popupPos = popup.GetComponent<RectTransform>();
             popupPos.anchoredPosition = new Vector2(2100, 0);
@@ -752,15 +752,15 @@ public class Market : MonoBehaviour
 
     public IEnumerator CallBuy(string type, string orderId)
     {
-        DalnolinHttp gameStatusHttp = new DalnolinHttp(new Http(), null);
+        DalnolinHttp dalnolinHttp = new DalnolinHttp(new Http(), null);
         Dictionary<string, string> data = new Dictionary<string, string>();
         Params paramaters = new Params();
 
-        yield return gameStatusHttp.Post(paramaters.ApiUrl + "/market/" + orderId + "/buy", Http.DictionaryToJson(data));
+        yield return dalnolinHttp.Post(paramaters.ApiUrl + "/market/" + orderId + "/buy", Http.DictionaryToJson(data));
         
         // Status 201 means the purchase went through, and 403 means there are not enough funds.
         // Any other status is shown as an internal error.
-        if (gameStatusHttp.response.StatusCode == 201)
+        if (dalnolinHttp.response.StatusCode == 201)
         {
             // The user record is fetched again before UpdateData, because UpdateData reads the
             // balance from storage.
@@ -771,7 +771,7 @@ public class Market : MonoBehaviour
             yield break;
         }
 
-        if (gameStatusHttp.response.StatusCode == 403)
+        if (dalnolinHttp.response.StatusCode == 403)
         {
             PopupConfirm.Show(i18n.__("Error"), i18n.__("NotEnoughFunds"));
             yield break;
@@ -783,14 +783,14 @@ public class Market : MonoBehaviour
     
     public IEnumerator CallDelete(string type, string orderId)
     {
-        DalnolinHttp gameStatusHttp = new DalnolinHttp(new Http(), null);
+        DalnolinHttp dalnolinHttp = new DalnolinHttp(new Http(), null);
         Params paramaters = new Params();
 
-        yield return gameStatusHttp.Delete(paramaters.ApiUrl + "/market/" + orderId);
+        yield return dalnolinHttp.Delete(paramaters.ApiUrl + "/market/" + orderId);
 
         // For deletion, 200 means success, 404 means the order is gone, and 403 means it belongs
         // to someone else.
-        if (gameStatusHttp.response.StatusCode == 200)
+        if (dalnolinHttp.response.StatusCode == 200)
         {
             yield return RefreshUser();
             UpdateData();
@@ -799,13 +799,13 @@ public class Market : MonoBehaviour
             yield break;
         }
 
-        if (gameStatusHttp.response.StatusCode == 404)
+        if (dalnolinHttp.response.StatusCode == 404)
         {
             PopupConfirm.Show(i18n.__("Error"), i18n.__("NotFound"));
             yield break;
         }
 
-        if (gameStatusHttp.response.StatusCode == 403)
+        if (dalnolinHttp.response.StatusCode == 403)
         {
             PopupConfirm.Show(i18n.__("Error"), i18n.__("NotOwener"));
             yield break;
@@ -817,7 +817,7 @@ public class Market : MonoBehaviour
 
     public IEnumerator CallSell(string objectId, string type, double sellPrice)
     {
-        DalnolinHttp gameStatusHttp = new DalnolinHttp(new Http(), null);
+        DalnolinHttp dalnolinHttp = new DalnolinHttp(new Http(), null);
 
         JObject json = new JObject();
         json.Add(new JProperty("objectId", objectId));
@@ -826,11 +826,11 @@ public class Market : MonoBehaviour
         
         Params paramaters = new Params();
 
-        yield return gameStatusHttp.Post(paramaters.ApiUrl + "/market", json.ToString());
+        yield return dalnolinHttp.Post(paramaters.ApiUrl + "/market", json.ToString());
 
         // For a new listing, 201 means it was published, and 403 is shown as the equipped-object
         // error.
-        if (gameStatusHttp.response.StatusCode == 201)
+        if (dalnolinHttp.response.StatusCode == 201)
         {
             yield return RefreshUser();
             UpdateData();
@@ -839,7 +839,7 @@ public class Market : MonoBehaviour
             yield break;
         }
 
-        if (gameStatusHttp.response.StatusCode == 403)
+        if (dalnolinHttp.response.StatusCode == 403)
         {
             PopupConfirm.Show(i18n.__("Error"), i18n.__("EquipedSell"));
             yield break;

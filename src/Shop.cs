@@ -247,7 +247,7 @@ public class Shop : MonoBehaviour {
       GameObject panelClassClone = Instantiate (this.ShopArk,  transform.position, Quaternion.identity);
 
       // Arks have no details panel; a click goes straight to the purchase confirmation.
-      var turn = new UnityEngine.Events.UnityAction(() =>
+      var openBuyAlert = new UnityEngine.Events.UnityAction(() =>
       {
         Shop.selectedId = ark.id;
 
@@ -257,7 +257,7 @@ public class Shop : MonoBehaviour {
       });
 
       panelClassClone.GetComponent<Button>().onClick.RemoveAllListeners();
-      panelClassClone.GetComponent<Button>().onClick.AddListener(turn);
+      panelClassClone.GetComponent<Button>().onClick.AddListener(openBuyAlert);
 
 
       Sprite arkSprite = Resources.Load<Sprite>("Images/UI/ark_premium");
@@ -298,11 +298,11 @@ public class Shop : MonoBehaviour {
       content.Find("Button_Buy_Item").gameObject.SetActive(true);
       content.Find("Button_Buy_Item").Find("Text").GetComponent<Text>().text = i18n.__("Buy").ToUpper();
 
-      Button turn = content.Find("Button_Buy_Item").GetComponent<Button>();
+      Button buyButton = content.Find("Button_Buy_Item").GetComponent<Button>();
       // The details buttons are shared, so old listeners are removed; otherwise one click would
       // buy every item viewed before.
-      turn.onClick.RemoveAllListeners();
-      turn.onClick.AddListener(() => {
+      buyButton.onClick.RemoveAllListeners();
+      buyButton.onClick.AddListener(() => {
         this.OpenBuyAlert(item.name, item.buyPrice.ToString(), "items");
       });
     } else {
@@ -341,9 +341,9 @@ public class Shop : MonoBehaviour {
       content.Find("Button_Buy_Item").gameObject.SetActive(true);
       content.Find("Button_Buy_Item").Find("Text").GetComponent<Text>().text = i18n.__("Buy").ToUpper();
 
-      Button turn = content.Find("Button_Buy_Item").GetComponent<Button>();
-      turn.onClick.RemoveAllListeners();
-      turn.onClick.AddListener(() => {
+      Button buyButton = content.Find("Button_Buy_Item").GetComponent<Button>();
+      buyButton.onClick.RemoveAllListeners();
+      buyButton.onClick.AddListener(() => {
         this.OpenBuyAlert(item.name, item.buyPrice.ToString(), "items");
       });
     }
@@ -372,9 +372,9 @@ public class Shop : MonoBehaviour {
     
     this.PanelAbilityCardBuy.transform.Find("Text").GetComponent<Text>().text = i18n.__("Buy").ToUpper();
 
-    Button turn = this.PanelAbilityCardBuy.GetComponent<Button>();
-    turn.onClick.RemoveAllListeners();
-    turn.onClick.AddListener(() => {
+    Button buyButton = this.PanelAbilityCardBuy.GetComponent<Button>();
+    buyButton.onClick.RemoveAllListeners();
+    buyButton.onClick.AddListener(() => {
       this.OpenBuyAlert(ability.name, ability.buyPrice.ToString(), "abilities");
     });
   }
