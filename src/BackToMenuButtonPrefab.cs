@@ -15,8 +15,8 @@ public class BackToMenuButtonPrefab : MonoBehaviour
 
         // The back-to-menu button shows only when the stored user has at least one character, so a
         // new player must create one first.
-        bool isUserCreationCharacter = userInfo.characters.Length > 0; 
-        if (!isUserCreationCharacter)
+        bool hasCharacters = userInfo.characters.Length > 0; 
+        if (!hasCharacters)
         {
             BackToMenuButton.gameObject.SetActive(false);
         } else {

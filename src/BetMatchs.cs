@@ -51,7 +51,7 @@ public class BetMatchs : MonoBehaviour
         // stored fragments.
         userInfo = userStorage.RetrieveUserInfo();
         yield return dalnolinHttp.Get($"{paramaters.ApiUrl}/matching/bet");
-        SetMatchData(GameUtils.GetmatchesFromJson(dalnolinHttp.response.Body));
+        SetMatchData(GameUtils.GetMatchesFromJson(dalnolinHttp.response.Body));
         yield return new WaitForSeconds(3);
         StartCoroutine(GetMatchesData());
     }

@@ -22,7 +22,7 @@ public class CreateHero : MonoBehaviour
     private string className;
     private string id;
     private string CreateHeroButtonText;
-    private int classNumber = 0;
+    private int skin = 0;
     private Mgl.I18n i18n;
 
     public void Start()
@@ -74,7 +74,7 @@ public class CreateHero : MonoBehaviour
         Animator animator = PlayerAnimator.GetComponent<Animator>();
         // The controller path is built from class name and skin number, e.g.
         // "Animations/Izarian/0/Controller".
-        animator.runtimeAnimatorController = Resources.Load("Animations/" + className +"/"+ classNumber + "/Controller") as RuntimeAnimatorController;
+        animator.runtimeAnimatorController = Resources.Load("Animations/" + className +"/"+ skin + "/Controller") as RuntimeAnimatorController;
         
         HeroClassName.GetComponent<Text>().text = i18n.__(className).ToUpper();
         HeroHistory.GetComponent<Text>().text = i18n.__(className+"Desc").ToUpper();
@@ -103,7 +103,7 @@ public class CreateHero : MonoBehaviour
     {
       {"name", HeroName.text},
       {"classId", id},
-      {"skin", classNumber.ToString()}
+      {"skin", skin.ToString()}
     };
 
         Dalnolin.Params.Params paramaters = new Dalnolin.Params.Params();
@@ -163,15 +163,15 @@ public class CreateHero : MonoBehaviour
 
     public void NextHero(){
         // Skins alternate between 0 and 1, so Next and Previous give the same result.
-        this.classNumber = this.classNumber == 1 ? 0 : 1;
+        this.skin = this.skin == 1 ? 0 : 1;
         Animator animator = PlayerAnimator.GetComponent<Animator>();
-        animator.runtimeAnimatorController = Resources.Load("Animations/" + className +"/"+ classNumber + "/Controller") as RuntimeAnimatorController;
+        animator.runtimeAnimatorController = Resources.Load("Animations/" + className +"/"+ skin + "/Controller") as RuntimeAnimatorController;
     }
 
     public void PreviousHero(){
-        this.classNumber = this.classNumber == 0 ? 1 : 0;
+        this.skin = this.skin == 0 ? 1 : 0;
         Animator animator = PlayerAnimator.GetComponent<Animator>();
-        animator.runtimeAnimatorController = Resources.Load("Animations/" + className +"/"+ classNumber + "/Controller") as RuntimeAnimatorController;
+        animator.runtimeAnimatorController = Resources.Load("Animations/" + className +"/"+ skin + "/Controller") as RuntimeAnimatorController;
     }
 
     public void GoBack()

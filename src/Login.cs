@@ -124,7 +124,7 @@ public class Login : MonoBehaviour
 
                 // An empty characters list marks a new player; this decides the scene loaded
                 // below.
-                bool characters = userInfo.SelectToken("characters").HasValues;
+                bool hasCharacters = userInfo.SelectToken("characters").HasValues;
 
                 // Balance, notifications and clans are saved only on 200, so a failed call does
                 // not store its error body.
@@ -148,7 +148,7 @@ public class Login : MonoBehaviour
 
                 // The scene loads only after every fetch above has finished, so the next scene can
                 // read all cached data.
-                if (!characters)
+                if (!hasCharacters)
                 {
                     SceneManager.LoadScene("SelectClass");
                 }

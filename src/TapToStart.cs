@@ -88,8 +88,8 @@ public class TapToStart : MonoBehaviour {
         JToken userInfo = JToken.Parse(dalnolinHttp.response.Body);
         // A logged-in user without characters is sent to class selection. The coroutine keeps
         // running until the scene unloads.
-        bool characters = userInfo.SelectToken("characters").HasValues;
-        if(! characters) {
+        bool hasCharacters = userInfo.SelectToken("characters").HasValues;
+        if(! hasCharacters) {
           SceneManager.LoadScene("SelectClass");
         }
 

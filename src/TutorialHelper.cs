@@ -12,7 +12,7 @@ using Dalnolin.Data;
 /// </summary>
 public class TutorialHelper {
 	private int step;
-	private GameObject active;
+	private GameObject useStone;
 
 	public int GetCurrentStep()
 	{
@@ -21,8 +21,7 @@ public class TutorialHelper {
 
 	/// <summary>
 	/// Blocks a turn and explains why. Before step 7 at least 10 energy is required, at step 2 at
-	/// most 70, and at step 6 the stone must be active. The parameter active hides the field of the
-	/// same name.
+	/// most 70, and at step 6 the stone must be active.
 	/// </summary>
 	public bool CanDoTurn(Ability ability, int energy, bool active) {
 		if (step <= 6 && energy < 10)
@@ -67,8 +66,8 @@ public class TutorialHelper {
 		{
 			// Kept in a field because GameObject.Find cannot find the stone once it is inactive.
 			// Steps 4 and 5 rely on step 1 having set it.
-			active = GameObject.Find("Use Stone");
-			active.SetActive(false);
+			useStone = GameObject.Find("Use Stone");
+			useStone.SetActive(false);
 			GameObject damageBody = GameObject.Find("PlayerOneCard").transform.Find("Damage Body").gameObject;
 			GameObject skill = GameObject.Find("PlayerOneCard").transform.Find("Skill Body").gameObject;
 			GameObject effects = GameObject.Find("PlayerOneCard").transform.Find("Description Body").Find("Description").gameObject;
@@ -84,7 +83,7 @@ public class TutorialHelper {
 		if (step == 4)
 		{
 			yield return new WaitForSeconds(3f);
-			active.SetActive(true);
+			useStone.SetActive(true);
 
 			GameObject artifact = GameObject.Find("HUD").transform.Find("Panel").Find("Pocket_Frame").gameObject;
 			ShowMessage("Enemy ability", "HighlitedUsedEnemyAbility", () => {
@@ -94,7 +93,7 @@ public class TutorialHelper {
 		}
 		if (step == 5)
 		{
-			ShowMessageThenArrow("Artifact", "ActivateArtifact", active, () => {});
+			ShowMessageThenArrow("Artifact", "ActivateArtifact", useStone, () => {});
 		}
 		if (step == 6)
 		{

@@ -66,11 +66,11 @@ public class GameUtilsTests
     }
 
     [Fact]
-    public void GetmatchesFromJson_ReadsEachMatchAndItsUser()
+    public void GetMatchesFromJson_ReadsEachMatchAndItsUser()
     {
         var json = new JArray(new JObject { ["id"] = "m1", ["amount"] = 50, ["user"] = JsonShapes.UserShort("ana") });
 
-        var match = Assert.Single(GameUtils.GetmatchesFromJson(json.ToString()));
+        var match = Assert.Single(GameUtils.GetMatchesFromJson(json.ToString()));
 
         Assert.Equal(("m1", 50), (match.id, match.amount));
         Assert.Equal(("u-ana", "ana"), (match.user.id, match.user.username));

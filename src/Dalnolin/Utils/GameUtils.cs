@@ -106,7 +106,7 @@ namespace Dalnolin.Utils
         /// The text must be a JSON array of objects. Each entry needs user.character with its exp
         /// object, and user.elo. Casting an entry to JObject throws if it is not an object.
         /// </summary>
-        public static Match[] GetmatchesFromJson(string json)
+        public static Match[] GetMatchesFromJson(string json)
         {
             JArray source = JArray.Parse(json);
             // Every result array here is sized from Count, so the index never runs past the end
