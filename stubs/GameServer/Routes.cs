@@ -57,7 +57,7 @@ public static class Routes
             var body = await Body(c.Request);
             return body == null ? Msg(400, "Invalid JSON body") : AsUser(c, u => f(c, u, body));
         });
-        string P(HttpContext c, string name) => (string)c.Request.RouteValues[name]!;
+        string RouteValue(HttpContext c, string name) => (string)c.Request.RouteValues[name]!;
 
         // ---- Catalogue (public) ----
         app.MapGet("/utils/version", () => Json(200, new JsonObject { ["major"] = 0, ["minor"] = 5 }));
@@ -142,7 +142,7 @@ public static class Routes
 
         Put("/characters/{id}", (c, u, b) =>
         {
-            var hero = u.CharacterById(P(c, "id"));
+            var hero = u.CharacterById(RouteValue(c, "id"));
             if (hero == null) return Msg(404, "Character not found");
             if (Ids(b, "abilities") is { } abilities) hero.Abilities = abilities.Where(id => cat.Ability(id) != null).ToList();
             if (Ids(b, "items") is { } items) hero.Items = items.Where(id => cat.Item(id) != null).ToList();
@@ -154,7 +154,7 @@ public static class Routes
             st.Notifications.Where(n => n.UserId == u.Id).OrderByDescending(n => n.Created), Shapes.Notification)));
         Put("/notifications/{id}/read", (c, u, b) =>
         {
-            var n = st.Notifications.FirstOrDefault(n => n.Id == P(c, "id") && n.UserId == u.Id);
+            var n = st.Notifications.FirstOrDefault(n => n.Id == RouteValue(c, "id") && n.UserId == u.Id);
             if (n == null) return Msg(404, "Notification not found");
             n.Read = true;
             return Json(200, Shapes.Notification(n));
@@ -163,7 +163,7 @@ public static class Routes
         // ---- Shop, arks, selling back ----
         Post("/shop/items/{id}/buy", (c, u, b) =>
         {
-            var item = cat.Shop.Items.Contains(P(c, "id")) ? cat.Item(P(c, "id")) : null;
+            var item = cat.Shop.Items.Contains(RouteValue(c, "id")) ? cat.Item(RouteValue(c, "id")) : null;
             if (item?.BuyPrice == null) return Msg(404, "Item not found");
             if (u.Gold < item.BuyPrice) return Msg(403, "User doesn't have enough funds");
             u.Gold -= item.BuyPrice.Value;
@@ -172,7 +172,7 @@ public static class Routes
         });
         Post("/shop/abilities/{id}/buy", (c, u, b) =>
         {
-            var ability = cat.Shop.Abilities.Contains(P(c, "id")) ? cat.Ability(P(c, "id")) : null;
+            var ability = cat.Shop.Abilities.Contains(RouteValue(c, "id")) ? cat.Ability(RouteValue(c, "id")) : null;
             if (ability?.BuyPrice == null) return Msg(404, "Ability not found");
             if (u.Gold < ability.BuyPrice) return Msg(403, "User doesn't have enough funds");
             u.Gold -= ability.BuyPrice.Value;
@@ -181,7 +181,7 @@ public static class Routes
         });
         Post("/shop/arks/{id}/buy", (c, u, b) =>
         {
-            var ark = cat.Ark(P(c, "id"));
+            var ark = cat.Ark(RouteValue(c, "id"));
             if (ark == null) return Msg(404, "Ark not found");
             if (u.Fragments < ark.BuyPrice) return Msg(403, "User doesn't have enough funds");
             u.Fragments -= ark.BuyPrice;
@@ -190,7 +190,7 @@ public static class Routes
         });
         Post("/shop/arks/{id}/open", (c, u, b) =>
         {
-            var ark = cat.Ark(P(c, "id"));
+            var ark = cat.Ark(RouteValue(c, "id"));
             if (ark == null || !u.Arks.Remove(ark.Id)) return Msg(404, "Ark not found");
             // "1" draws of rarity 1, "2" draws of rarity 2 or better (rarer ones less often).
             // An "OBJECTS" ark draws its "2" ones among the items instead.
@@ -219,8 +219,8 @@ public static class Routes
             u.Gold += price.Value;
             return Json(201, new JsonObject { ["gold"] = u.Gold });
         }
-        Post("/abilities/sell/{id}", (c, u, b) => SellBack(u, P(c, "id"), true));
-        Post("/items/sell/{id}", (c, u, b) => SellBack(u, P(c, "id"), false));
+        Post("/abilities/sell/{id}", (c, u, b) => SellBack(u, RouteValue(c, "id"), true));
+        Post("/items/sell/{id}", (c, u, b) => SellBack(u, RouteValue(c, "id"), false));
 
         // ---- Market (prices in 10^-8 fragment units) ----
         app.MapGet("/market", () => Locked(() => Json(200, Shapes.Array(st.Orders, Shapes.Order))));
@@ -239,7 +239,7 @@ public static class Routes
         });
         Post("/market/{id}/buy", (c, u, b) =>
         {
-            var order = st.Orders.FirstOrDefault(o => o.Id == P(c, "id"));
+            var order = st.Orders.FirstOrDefault(o => o.Id == RouteValue(c, "id"));
             if (order == null) return Msg(404, "Order not found");
             if (u.Fragments < order.SellPrice) return Msg(403, "User doesn't have enough funds");
             var seller = st.UserById(order.UserId)!;
@@ -253,7 +253,7 @@ public static class Routes
         });
         Delete("/market/{id}", (c, u) =>
         {
-            var order = st.Orders.FirstOrDefault(o => o.Id == P(c, "id"));
+            var order = st.Orders.FirstOrDefault(o => o.Id == RouteValue(c, "id"));
             if (order == null) return Msg(404, "Order not found");
             if (order.UserId != u.Id) return Msg(403, "Not the owner of this order");
             (order.Type == "abilities" ? u.Abilities : u.Items).Add(order.ObjectId);
@@ -283,7 +283,7 @@ public static class Routes
         });
         Post("/clans/{id}/request", (c, u, b) =>
         {
-            var clan = st.Clans.FirstOrDefault(k => k.Id == P(c, "id"));
+            var clan = st.Clans.FirstOrDefault(k => k.Id == RouteValue(c, "id"));
             if (clan == null) return Msg(404, "Clan not found");
             if (st.ClanOf(u) != null) return Msg(409, "User already has clan");
             if (clan.Requests.Contains(u.Id)) return Msg(409, "Already applied to this clan");
@@ -304,7 +304,7 @@ public static class Routes
         Post("/clans/user/{id}/accept", (c, u, b) =>
         {
             var clan = CreatorClan(u);
-            string id = P(c, "id");
+            string id = RouteValue(c, "id");
             if (clan == null || !clan.Requests.Contains(id)) return Msg(403, "Not allowed");
             clan.Requests.Remove(id);
             if (st.UserById(id) is not { } applicant || st.ClanOf(applicant) != null) return Msg(409, "User already has clan");
@@ -315,13 +315,13 @@ public static class Routes
         Post("/clans/user/{id}/decline", (c, u, b) =>
         {
             var clan = CreatorClan(u);
-            if (clan == null || !clan.Requests.Remove(P(c, "id"))) return Msg(403, "Not allowed");
+            if (clan == null || !clan.Requests.Remove(RouteValue(c, "id"))) return Msg(403, "Not allowed");
             return Results.StatusCode(204);
         });
         Delete("/clans/user/{id}/remove", (c, u) =>
         {
             var clan = CreatorClan(u);
-            string id = P(c, "id");
+            string id = RouteValue(c, "id");
             if (clan == null || id == u.Id || !clan.Members.Remove(id)) return Msg(403, "Not allowed");
             return Results.StatusCode(204);
         });
@@ -380,7 +380,7 @@ public static class Routes
         });
         Post("/matching/bet/{id}", (c, u, b) =>
         {
-            var bet = st.Bets.FirstOrDefault(x => x.Id == P(c, "id"));
+            var bet = st.Bets.FirstOrDefault(x => x.Id == RouteValue(c, "id"));
             if (bet == null) return Msg(404, "Bet not found");
             if (bet.UserId == u.Id || u.Hero == null || st.GameOf(u) != null) return Msg(403, "Cannot accept this bet");
             st.LeaveQueues(u);

@@ -38,7 +38,7 @@ namespace Dalnolin.Tests
 
         private static bool Popup(Play play, string key) => play.Said("Text_Popup: " + Mgl.I18n.Instance.__(key));
 
-        private static float Panel(string name) => GameObject.Find(name).GetComponent<RectTransform>().anchoredPosition.x;
+        private static float PanelX(string name) => GameObject.Find(name).GetComponent<RectTransform>().anchoredPosition.x;
 
         [Fact]
         public void ANewUserCreatesAClanAndSeesItAsTheirOwn()
@@ -55,7 +55,7 @@ namespace Dalnolin.Tests
             Assert.Equal("Class: Druid", play.Text("Class_Active"));
             Assert.False(GameObject.Find("NewButton").activeSelf);
             Assert.True(GameObject.Find("ShowRequestsButton").activeSelf);
-            Assert.Equal(0, Panel("Clan"));
+            Assert.Equal(0, PanelX("Clan"));
         }
 
         [Fact]
@@ -157,7 +157,7 @@ namespace Dalnolin.Tests
             play.Do("click Confirm_PopUp/Confirm_Popup/Button_Confirm");
             Assert.True(Popup(play, "LeaveClanOK"));
             Assert.False(Commands.Resolve("Confirm_PopUp").activeSelf);
-            Assert.Equal(0, Panel("Search"));
+            Assert.Equal(0, PanelX("Search"));
             play.Do("tap ButtonLiveClan").Do("click Confirm_PopUp/Confirm_Popup/Button_Confirm");
             Assert.True(Popup(play, "YouNotInClan"));
 
@@ -193,11 +193,11 @@ namespace Dalnolin.Tests
             Enter(play, Hero(play, "lena"));
 
             play.Do("tap CreateClan");
-            Assert.Equal(0, Panel("Create"));
+            Assert.Equal(0, PanelX("Create"));
             play.Do("click GoBackButton");
-            Assert.Equal((0f, 4000f), (Panel("Search"), Panel("Create")));
+            Assert.Equal((0f, 4000f), (PanelX("Search"), PanelX("Create")));
             play.Do("type SearchInput_Text Wolves").Do("tap SearchClan").Do("click GoBackButton");
-            Assert.Equal((0f, 4000f), (Panel("Search"), Panel("Clan")));
+            Assert.Equal((0f, 4000f), (PanelX("Search"), PanelX("Clan")));
             play.Do("click GoBackButton").Wait(0.1f);
             Assert.Equal("MainMenu", play.Scene);
 

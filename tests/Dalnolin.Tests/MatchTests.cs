@@ -52,11 +52,11 @@ namespace Dalnolin.Tests
         /// <summary>Closes the tutorial's popups and arrows until none is left.</summary>
         public static void Dismiss(Play play)
         {
-            while (play.Text("PopupConfirm(Clone)/Panel_Content/Text_Popup") != null || Commands("Arrow(Clone)"))
-                play.Do(Commands("Arrow(Clone)") ? "click Arrow(Clone)" : "click PopupConfirm(Clone)");
+            while (play.Text("PopupConfirm(Clone)/Panel_Content/Text_Popup") != null || Exists("Arrow(Clone)"))
+                play.Do(Exists("Arrow(Clone)") ? "click Arrow(Clone)" : "click PopupConfirm(Clone)");
         }
 
-        static bool Commands(string path) => DalnolinPlayer.Commands.Resolve(path) != null;
+        static bool Exists(string path) => DalnolinPlayer.Commands.Resolve(path) != null;
 
         public static bool Shown(string path) => DalnolinPlayer.Commands.Resolve(path)?.activeInHierarchy == true;
     }

@@ -19,7 +19,7 @@ namespace Dalnolin.Tests
         }
 
         [Fact]
-        public void AStoredSessionGoesToTheMainMenu()
+        public void AStoredSessionWithNoHeroGoesToSelectClass()
         {
             using var play = new Play();
             play.SignIn(play.Account("starter"));
