@@ -391,9 +391,7 @@ public class MainMenu : MonoBehaviour
             NextRank.GetComponentInChildren<Text>().text = i18n.__(nextRank);
         }
 
-        string arksString = user.arks.Length.ToString();
-
-        ArksNumber.GetComponent<Text>().text = arksString;
+        ArksNumber.GetComponent<Text>().text = user.arks.Length.ToString();
     }
 
     public void GoToArks()
